@@ -1,0 +1,3 @@
+namespace ZalvaNex.CP.App
+{
+}

@@ -1,0 +1,94 @@
+namespace ZalvaNex.CP.App
+{
+    /// <summary>
+    /// Chain of units whose values never decrease within a group: each non-first slot starts at its
+    /// predecessor's value.
+    /// </summary>
+    public class GroupDataUnit_RepeatCombination
+    {
+        byte[] _data;
+        int _index;
+        NumberDuring _dataDuring;
+
+        /// <summary>
+        /// 判断当前单元是否为组首数据源单元
+        /// </summary>
+        bool _isGroupFirst;
+        public GroupDataUnit_RepeatCombination(byte[] data, int index, NumberDuring dataDuring, bool isGroupFirst)
+        {
+            this._data = data;
+            this._index = index;
+            this._dataDuring = dataDuring;
+            this._isGroupFirst = isGroupFirst;
+        }
+
+        public GroupDataUnit_RepeatCombination Prev { get; set; }
+
+        public GroupDataUnit_RepeatCombination Next { get; set; }
+
+        public void InitData()
+        {
+            if (Prev != null)
+            {
+                Prev.InitData();
+            }
+            else
+            {
+                // The head fills every slot of the chain through GoNextData_B.
+                GoNextData_B();
+            }
+        }
+
+        public bool GoNextData()
+        {
+            // At MaxValue the carry passes to the previous unit. The head returning false ends the
+            // enumeration.
+            if (_data[_index] < _dataDuring.MaxValue)
+            {
+                _data[_index]++;
+                if (Next == null)
+                {
+                    return true;
+                }
+                else
+                {
+                    // After this slot steps up, every later slot restarts from its lower bound.
+                    return Next.GoNextData_B();
+                }
+            }
+            else
+            {
+                if (Prev == null)
+                {
+                    return false;
+                }
+                else
+                {
+                    return Prev.GoNextData();
+                }
+            }
+        }
+
+        private bool GoNextData_B()
+        {
+            if (_isGroupFirst)
+            {
+                _data[_index] = _dataDuring.MinValue;
+            }
+            else
+            {
+                // Copying the predecessor's value lets repeats through, for example 2,2,3.
+                _data[_index] = _data[_index - 1];
+            }
+
+            if (Next == null) //如果是最后一个单元
+            {
+                return true;
+            }
+            else
+            {
+                return Next.GoNextData_B();
+            }
+        }
+    }//end class-GroupDataUnit_RepeatCombination
+}//end namespace-ZalvaNex.CP.App
