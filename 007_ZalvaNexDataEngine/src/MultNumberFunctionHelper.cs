@@ -23,7 +23,7 @@ namespace ZalvaNex.DataEngine
         /// <param name="variables">包含变量的数组。</param>
         /// <param name="dataSource">提供的数据集合。</param>
         /// <param name="existingNorms">现有式运算过程中所打的标记。该项可为null。</param>
-        public MultNumberFunctionHelper(string[] expressions, DataVariable[] variables, List<DataVector[]> dataSource, Dictionary<string, string> existingNorms)
+        public MultNumberFunctionHelper(string[] expressions, DataVariable[] variables, List<DataVector[]> dataSource, Dictionary<string, string> existingNorms = null)
         {
             this.DataSource = dataSource;
             _variables = variables;

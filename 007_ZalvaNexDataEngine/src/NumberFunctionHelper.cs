@@ -23,7 +23,7 @@ namespace ZalvaNex.DataEngine
         /// <param name="variables">变量列表</param>
         /// <param name="dataSource">数据源</param>
         /// <param name="existingNorms">已有的归一化语句，如果为null则没有归一化处理</param>
-        public NumberFunctionHelper(string expression, DataVariable[] variables, List<DataVector[]> dataSource, Dictionary<string, string> existingNorms)
+        public NumberFunctionHelper(string expression, DataVariable[] variables, List<DataVector[]> dataSource, Dictionary<string, string> existingNorms = null)
         {
             // Only dataSource is checked; a null variables array fails later, while parsing.
             if (dataSource == null)

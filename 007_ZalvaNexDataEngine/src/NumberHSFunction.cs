@@ -3,8 +3,7 @@ using System;
 namespace ZalvaNex.DataEngine
 {
     /// <summary>
-    /// Sums the character codes of the truncated value's decimal text. For example, 12 gives 49 +
-    /// 50 = 99.
+    /// Sums the digits of the truncated value's decimal text. For example, 12 gives 1 + 2 = 3.
     /// </summary>
     class NumberHSFunction : NumberFunction
     {
@@ -27,14 +26,13 @@ namespace ZalvaNex.DataEngine
         }
         protected override float ComputeData()
         {
-            // The value is truncated to int first. A negative value also counts the code of the
-            // minus sign.
+            // The value is truncated to int first. The minus sign of a negative value is skipped.
             int data = (int)_function.GetData();
             string count = data.ToString();
             int unicodeValue = 0;
             foreach (char c in count)
             {
-                unicodeValue += System.Convert.ToInt32(c);
+                if (char.IsDigit(c)) unicodeValue += c - '0';
             }
             return unicodeValue;
         }
