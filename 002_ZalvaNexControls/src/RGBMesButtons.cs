@@ -16,6 +16,9 @@ namespace ZalvaNex.Controls
         YesNo,
         YesNoCancel,
         RetryCancel,
-        AbortRetryIgnore
+        AbortRetryIgnore,
+        OK = Ok, None = Ok, Close = Ok, Confirm = Ok, 确认 = Ok, 按钮_确定 = Ok,
+        OKCancel = OkCancel, OKCanel = OkCancel, OKAndCancel = OkCancel, 确定取消 = OkCancel,
+        Yes = YesNo, 是否 = YesNo
     }
 }

@@ -24,6 +24,11 @@ namespace ZalvaNex.Controls
         /// <summary>
         /// 提问
         /// </summary>
-        Question
+        Question,
+        Information = Ok, Info = Ok, INFORMATION = Ok, Message = Ok, Prompt = Ok, OK = Ok,
+        Success = Ok, Succeed = Ok, SUCCESS = Ok,
+        Warning = Warn, Waring = Warn, Warnning = Warn, WARNING = Warn, Exclamation = Warn, Worry = Warn, 警告 = Warn,
+        ERROR = Error, 错误 = Error, 错误提示 = Error,
+        Ask = Question, Confirm = Question, QUESTION = Question, 询问提示 = Question
     }
 }

@@ -31,6 +31,18 @@ namespace ZalvaNex.Controls
             return rbox.MesBoxResult;
         }
 
+        /// <summary>
+        /// 显示RGB标准自定义消息框，居中于指定窗口
+        /// </summary>
+        public static RGBMesResult Show(string message, string title, Window owner, RGBMesType mesBoxType = RGBMesType.None, RGBMesButtons mesBoxButtons = RGBMesButtons.Ok)
+        {
+            RGBMessageBox rbox = new RGBMessageBox(message, title, mesBoxType, mesBoxButtons);
+            if (owner != null && owner.IsVisible) rbox.Owner = owner;
+            else if (!rbox.SetOwnerWithCurrentWindow()) { rbox.WindowStartupLocation = WindowStartupLocation.CenterScreen; }
+            rbox.ShowDialog();
+            return rbox.MesBoxResult;
+        }
+
 
         /// <summary>
         /// Parameterless constructor shows no buttons and no icon.

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Input;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 
 namespace ZalvaNex.Controls
 {
@@ -16,7 +16,7 @@ namespace ZalvaNex.Controls
         /// <summary>
         /// The default is read once when the type is initialized.
         /// </summary>
-        internal static readonly DependencyPropertyKey IsGlassEnabledKey = DependencyProperty.RegisterReadOnly("IsGlassEnabled", typeof(bool), typeof(RGBWindow), new PropertyMetadata(SystemParameters2.Current.IsGlassEnabled));
+        internal static readonly DependencyPropertyKey IsGlassEnabledKey = DependencyProperty.RegisterReadOnly("IsGlassEnabled", typeof(bool), typeof(RGBWindow), new PropertyMetadata(SystemParameters.IsGlassEnabled));
         public static readonly DependencyProperty IsGlassEnabledProperty = IsGlassEnabledKey.DependencyProperty;
 
         /// <summary>

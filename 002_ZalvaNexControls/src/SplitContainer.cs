@@ -1,7 +1,9 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Markup;
 
 namespace ZalvaNex.Controls
 {
@@ -10,6 +12,7 @@ namespace ZalvaNex.Controls
     /// template must define a state named after each SplitState value, plus Horizontal and Vertical
     /// states.
     /// </summary>
+    [ContentProperty("Children")]
     public class SplitContainer: Control
     {
         private ICommand _updateSplitStateCommand;
@@ -154,6 +157,30 @@ namespace ZalvaNex.Controls
         {
             get { return (GridLength)GetValue(HorSplitPostionProperty); }
             set { SetValue(HorSplitPostionProperty, value); }
+        }
+        /// <summary>
+        /// XAML content: the first element becomes FirstChild, the second SecondChild.
+        /// </summary>
+        public Collection<UIElement> Children
+        {
+            get
+            {
+                if (_children == null) _children = new SplitChildren(this);
+                return _children;
+            }
+        }
+        private SplitChildren _children;
+
+        private class SplitChildren : Collection<UIElement>
+        {
+            private readonly SplitContainer _owner;
+            public SplitChildren(SplitContainer owner) { _owner = owner; }
+            protected override void InsertItem(int index, UIElement item)
+            {
+                base.InsertItem(index, item);
+                _owner.FirstChild = this[0];
+                _owner.SecondChild = Count > 1 ? this[1] : null;
+            }
         }
         #endregion
 

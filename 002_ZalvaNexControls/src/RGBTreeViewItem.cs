@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace ZalvaNex.Controls
+{
+    public class RGBTreeViewItem : TreeViewItem
+    {
+    }
+}
