@@ -19,6 +19,7 @@ namespace ZalvaNex.CP.App
         {
             // CoreApp.Current must be set before any window opens, because later code, including
             // the exception handler, reads it.
+            AppLinker.SetCurrentAppLinker(new ApplicationLinker());
             CoreApp.SetCurrentApplication(new LotteryApp());
 
             LoginWindow loginWin = new LoginWindow();

@@ -239,12 +239,12 @@ namespace ZalvaNex.CP.App
 			}
 		}
 		private bool _needUpdateExpression = true;
-		private string _expression = "";
+		private ConditionExpData _expression;
 		/// <summary>
 		/// Rebuilt lazily; every change to Value, the condition type or a button sets
 		/// _needUpdateExpression.
 		/// </summary>
-		public string Expression
+		public ConditionExpData Expression
 		{
 			get
 			{
@@ -258,7 +258,7 @@ namespace ZalvaNex.CP.App
 			}
 			private set
 			{
-				if (_expression == value)
+				if (_expression.Equals(value))
 				{
 					return;
 				}
@@ -342,7 +342,7 @@ namespace ZalvaNex.CP.App
 			// An empty selection gives an empty expression, with no 不() wrapper.
 			if (string.IsNullOrWhiteSpace(this.Value))
 			{
-				this.Expression = "";
+				this.Expression = default(ConditionExpData);
 				return;
 			}
 
@@ -401,7 +401,7 @@ namespace ZalvaNex.CP.App
 				sb.Append(")");
 			}
 
-			this.Expression = sb.ToString();
+			this.Expression = new ConditionExpData(1, sb.ToString());
 		}
 		public override string ToString()
 		{

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Collections.Generic;
 using ZalvaNex;
 using ZalvaNex.DataEngine;
@@ -42,10 +43,9 @@ namespace ZalvaNex.CP.App
         {
             get
             {
-                // The file is per user and per lottery, e.g.
-                // "<AppFolderPath><UserName>\<ID>_data.xml"; AppFolderPath is concatenated
-                // directly, so it must already end with a separator.
-                return GlobalManager.AppFolderPath + GlobalManager.UserInfo.UserName + @"\" + GlobalManager.LotteryManager.CurrentLotteryInfo.ID + "_data.xml";
+                // The file is per user and per lottery, e.g. "<UserFolderPath><ID>_data.xml";
+                // UserFolderPath already ends with a separator.
+                return CoreApp.Current.CurrentClient.UserFolderPath + CoreApp.Current.CurrentLotteryInfo.ID + "_data.xml";
             }
         }
 
@@ -105,7 +105,7 @@ namespace ZalvaNex.CP.App
             var xml =new XElement("Data");
             // len is passed to ToSplitNumberString so every saved number uses the current
             // lottery's width.
-            var len = GlobalManager.LotteryManager.CurrentLotteryInfo.NumberStringLen;
+            var len = CoreApp.Current.CurrentLotteryInfo.NumberStringLen;
             XElement xitem;
             foreach (var item in this.DataSource )
             {
@@ -137,25 +137,17 @@ namespace ZalvaNex.CP.App
             foreach (var item in datas)
             {
                 var tempData = item.Split(dataSplitStrings1, StringSplitOptions.RemoveEmptyEntries);
-                var data = new LotteryData();
+                var temp2 = tempData[1].Split(dataSplitStrings2, StringSplitOptions.RemoveEmptyEntries);
+                // Links to the previous imported line, so the lines must already be in ascending
+                // term order.
+                var data = new LotteryData(temp2.Length, first);
                 // A malformed line throws here and aborts the whole import before DataSource is
                 // touched.
                 data.Term = Convert.ToInt32(tempData[0]);
                 data.TermDate = Convert.ToDateTime(tempData[2]);
-                var temp2 = tempData[1].Split(dataSplitStrings2, StringSplitOptions.RemoveEmptyEntries);
-                data.Data = new ZalvaNex.DataEngine.DataVector[temp2.Length];
                 for (int i = 0; i < data.Data.Length; i++)
                 {
-                    var dataV = new DataVector();
-                    dataV.Value = Convert.ToSingle(temp2[i]);
-                    // Links each position to the same position of the previous imported line, so
-                    // the lines must already be in ascending term order.
-                    if (first != null)
-                    {
-                        dataV.PrevDataVector = first.Data[i];
-                        first.Data[i].NextDataVector = dataV;
-                    }
-                    data.Data[i] = dataV;
+                    data.Data[i].Value = Convert.ToSingle(temp2[i]);
                 }
                 temp.Add(data);
                 first = data;                
@@ -181,13 +173,9 @@ namespace ZalvaNex.CP.App
                         // are already chained to each other.
                         if (set == true)
                         {
-                            for (int j = 0; j < item.Data.Length; j++)
+                            if (lastData != null)
                             {
-                                if (lastData != null)
-                                {
-                                    item.Data[j].PrevDataVector = lastData.Data[j];
-                                    lastData.Data[j].NextDataVector = item.Data[j];                                   
-                                }
+                                item.PrevData = lastData;
                             }
                             set = false;
                         }
@@ -211,10 +199,7 @@ namespace ZalvaNex.CP.App
             {
                 // The new head may still point at a trimmed draw or at an earlier imported line
                 // that was skipped, so its back links are cut.
-                for (int i = 0; i < data2[0].Data.Length; i++)
-                {
-                    data2[0].Data[i].PrevDataVector = null;              
-                }
+                data2[0].PrevData = null;
             }
             // DataSource is refilled in place rather than replaced, so any holder of the list
             // reference sees the new contents.
@@ -233,7 +218,7 @@ namespace ZalvaNex.CP.App
         public string ExportData(string dataSplitString1="\t",string dataSplitString2=",")
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            var len = GlobalManager.LotteryManager.CurrentLotteryInfo.NumberStringLen;
+            var len = CoreApp.Current.CurrentLotteryInfo.NumberStringLen;
             foreach (var item in this.DataSource)
             {
                 sb.Append(item.Term.ToString());
@@ -283,19 +268,8 @@ namespace ZalvaNex.CP.App
             }
             // newData must have as many positions as its neighbours, or indexing their Data throws
             // partway through relinking.
-            for (int i = 0; i < newData.Data.Length; i++)//重置数据的前驱和后驱向量
-            {
-                if (prevDataItem != null)
-                {
-                    prevDataItem.Data[i].NextDataVector = newData.Data[i];
-                    newData.Data[i].PrevDataVector = prevDataItem.Data[i];
-                }
-                if (nextDataItem != null)
-                {
-                    nextDataItem.Data[i].PrevDataVector = newData.Data[i];
-                    newData.Data[i].NextDataVector = nextDataItem.Data[i];
-                }
-            }
+            newData.PrevData = prevDataItem;//重置数据的前驱和后驱
+            newData.NextData = nextDataItem;
 
             // No larger term means newData is the newest and goes at the end; no smaller term
             // means it goes first.
@@ -387,18 +361,13 @@ namespace ZalvaNex.CP.App
             {
                 nextData = this.DataSource[index + 1];
             }
-            for (int i = 0; i < data.Data.Length; i++)
-            {                
-                if (prevData != null)
-                {
-                    // Joins the neighbours directly so the chain skips the removed draw; the end
-                    // draws get a null link.
-                    prevData.Data[i].NextDataVector = nextData==null? null:nextData.Data[i];
-                }
-                if (nextData != null)
-                {
-                    nextData.Data[i].PrevDataVector = prevData == null ? null : prevData.Data[i];
-                }
+            // Joins the neighbours directly so the chain skips the removed draw; the end draws
+            // get a null link.
+            data.PrevData = null;
+            data.NextData = null;
+            if (nextData != null)
+            {
+                nextData.PrevData = prevData;
             }
 
             this.DataSource.Remove(data);            
@@ -439,16 +408,11 @@ namespace ZalvaNex.CP.App
                     {
                         nextData = this.DataSource[index + 1];
                     }
-                    for (int i = 0; i < data.Data.Length; i++)
+                    data.PrevData = null;
+                    data.NextData = null;
+                    if (nextData != null)
                     {
-                        if (prevData != null)
-                        {
-                            prevData.Data[i].NextDataVector = nextData == null ? null : nextData.Data[i];
-                        }
-                        if (nextData != null)
-                        {
-                            nextData.Data[i].PrevDataVector = prevData == null ? null : prevData.Data[i];
-                        }
+                        nextData.PrevData = prevData;
                     }
 
                     this.DataSource.Remove(data);
@@ -486,25 +450,16 @@ namespace ZalvaNex.CP.App
 
             foreach (var item in temps.OrderBy(x => x.Attribute("ID").Value))
             {
-                var data = new LotteryData();
-                data.Term = Convert.ToInt32(item.Attribute("ID").Value);
-                data.TermDate = Convert.ToDateTime(item.Attribute("Date").Value);
-
                 // Either '|' or ',' is accepted as a number separator in stored data.
                 var temp = item.Attribute("CPData").Value.Replace('|', ',');
 
                 var temp2 = temp.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-                data.Data = new ZalvaNex.DataEngine.DataVector[temp2.Length];
+                var data = new LotteryData(temp2.Length, first);
+                data.Term = Convert.ToInt32(item.Attribute("ID").Value);
+                data.TermDate = Convert.ToDateTime(item.Attribute("Date").Value);
                 for (int i = 0; i < data.Data.Length; i++)
                 {
-                    var dataV = new DataVector();
-                    dataV.Value = Convert.ToSingle(temp2[i]);
-                    if (first != null)
-                    {
-                        dataV.PrevDataVector = first.Data[i];
-                        first.Data[i].NextDataVector = dataV;
-                    }
-                    data.Data[i] = dataV;
+                    data.Data[i].Value = Convert.ToSingle(temp2[i]);
                 }
 
                 this.DataSource.Add(data);
@@ -522,7 +477,7 @@ namespace ZalvaNex.CP.App
             // asynchronously; the handler then runs after this method returns.
             if (System.Threading.Thread.CurrentThread.IsBackground==true)
             {
-                System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                CoreApp.Current.Invoke(new Action(() =>
                 {
                     if (this.DataSourceChanged != null)
                     {

@@ -32,6 +32,11 @@ namespace ZalvaNex.CP.App
 
         public string MapName { get; set; }
 
+        /// <summary>
+        /// 指标在最小值与最大值之间取不到的值
+        /// </summary>
+        public List<float> FN { get; set; }
+
         public Dictionary<float, string> Map
         {
             get
@@ -111,6 +116,9 @@ namespace ZalvaNex.CP.App
             // A missing Index becomes int.MaxValue, which ToXml leaves out, so the value
             // round-trips.
             this.Index = ((xattribute != null) ? Convert.ToInt32(xattribute.Value) : int.MaxValue);
+            xattribute = config.Attribute("FN");
+            this.FN = ((xattribute == null) ? new List<float>() :
+                xattribute.Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => Convert.ToSingle(x)).ToList<float>());
         }
 
         public XElement ToXml()
@@ -149,6 +157,10 @@ namespace ZalvaNex.CP.App
                 xElement.Add(new XAttribute("DependencyNormNames", 
                     this.DependencyNormNames.ToSplitString(",")));
             }
+            if (this.FN != null && this.FN.Count != 0)
+            {
+                xElement.Add(new XAttribute("FN", this.FN.ToSplitString(",")));
+            }
             return xElement;
         }
 
@@ -164,7 +176,8 @@ namespace ZalvaNex.CP.App
                 MaxValue = this.MaxValue,
                 MinValue = this.MinValue,
                 Group = this.Group,
-                DependencyNormNames = (this.DependencyNormNames == null) ? null : new List<string>(this.DependencyNormNames)
+                DependencyNormNames = (this.DependencyNormNames == null) ? null : new List<string>(this.DependencyNormNames),
+                FN = (this.FN == null) ? null : new List<float>(this.FN)
             };
         }
 
@@ -174,6 +187,7 @@ namespace ZalvaNex.CP.App
         }
     }
 
+#if false // 与 006 ZalvaNexLotteryNormAlarm.cs 的 NormComparer 重复，编译 006 版本
     public class NormComparer : IComparer<LotteryDataNorm>
     {
         public static NormComparer Default
@@ -238,4 +252,5 @@ namespace ZalvaNex.CP.App
 
         private static NormComparer _default = new NormComparer();
     }
+#endif
 }

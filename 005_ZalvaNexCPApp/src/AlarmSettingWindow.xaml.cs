@@ -12,9 +12,7 @@ using System.Windows.Media.Animation;
 using ZalvaNex.Controls;
 using System.Windows.Data;
 using ZalvaNex.Controls.DataModel;
-using ZalvaNex.CP.App.Core;
 using System.Collections;
-using ZalvaNex.Controls.Extensions;
 using ZalvaNex.Security;
 
 namespace ZalvaNex.CP.App
@@ -58,7 +56,7 @@ namespace ZalvaNex.CP.App
         /// The path is fixed when the window is built, so switching lottery later needs a new
         /// window; UserLotteryFolderPath is concatenated directly and must end with a separator.
         /// </summary>
-        private string _settingConfigPath = CoreApp.Current.CurClient.UserLotteryFolderPath + "AlarmSetting.xml";
+        private string _settingConfigPath = CoreApp.Current.CurrentClient.UserLotteryFolderPath + "AlarmSetting.xml";
         private bool _isLoaded;
         private XElement _settingConfig;
         private ObservableCollection<ListItemModel> _alarmNormModels;
@@ -118,7 +116,7 @@ namespace ZalvaNex.CP.App
 
         private void LoadCodeList()
         {
-            List<LotteryDataNorm> dataNormList = CoreApp.Current.CurClient.NormManager.GetDataNormList();
+            List<LotteryDataNorm> dataNormList = CoreApp.Current.CurrentClient.NormManager.GetDataNormList();
             _groupNormView = new Dictionary<string, ICollectionView>();
             ListBox_CodeList.Items.Clear();
             // Each norm group becomes a folder in the tree; the folder Tag "Folder" is what the
@@ -137,7 +135,7 @@ namespace ZalvaNex.CP.App
 
                     List<string> numberNames = new List<string>();
                     AlarmNormGroup alarmNorm;
-                    foreach (LotteryPlayType playType in CoreApp.Current.CurClient.NormManager.PlayTypes)
+                    foreach (LotteryPlayType playType in CoreApp.Current.CurrentClient.NormManager.PlayTypes)
                     {
                         if (playType.TypeName.StartsWith("任选") || playType.TypeName.StartsWith("直选"))
                         {
@@ -261,7 +259,7 @@ namespace ZalvaNex.CP.App
             _alarmNormModels.Clear();
 
             List<AlarmNormGroup> alarmNormGroups = new List<AlarmNormGroup>();
-            List<LotteryDataNorm> normList = CoreApp.Current.CurClient.NormManager.GetDataNormList();
+            List<LotteryDataNorm> normList = CoreApp.Current.CurrentClient.NormManager.GetDataNormList();
             //读取配置文件
             if (File.Exists(_settingConfigPath))
             {
@@ -299,7 +297,7 @@ namespace ZalvaNex.CP.App
 
                 List<string> numberNames = new List<string>();
                 AlarmNormGroup alarmNorm2;
-                foreach (LotteryPlayType playType in CoreApp.Current.CurClient.NormManager.PlayTypes)
+                foreach (LotteryPlayType playType in CoreApp.Current.CurrentClient.NormManager.PlayTypes)
                 {
                     if(playType.TypeName.StartsWith("任选") || playType.TypeName.StartsWith("直选"))
                     {
@@ -412,7 +410,7 @@ namespace ZalvaNex.CP.App
         {
             // A negative service state blocks saving and offers the purchase window instead;
             // nothing is written.
-            if (CoreApp.Current.CurClient.ServiceState < 0)
+            if (CoreApp.Current.CurrentClient.ServiceState < 0)
             {
                 Window serviceBuyWindow = new ServiceBuyWindow() { Owner = Window.GetWindow(this) };
                 serviceBuyWindow.ShowDialog();
@@ -441,7 +439,7 @@ namespace ZalvaNex.CP.App
             RGBMessageBox.Show("警报设置保存成功！", "信息提示", null, RGBMesType.INFORMATION, RGBMesButtons.OK);
             //调用警报设置修改事件
             this.DialogResult = true;
-            CoreApp.Current.CurClient.RaiseAlarmSettingChanged(new RGBEventArgs());
+            CoreApp.Current.CurrentClient.RaiseAlarmSettingChanged(new RGBEventArgs());
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

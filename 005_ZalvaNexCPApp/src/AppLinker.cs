@@ -31,7 +31,7 @@ namespace ZalvaNex.CP.App
         /// <summary>
         /// Returns a new base engine on every call; subclasses may supply their own.
         /// </summary>
-        public virtual ZalvaNex.DataEngine.GroupDataEngineBase GetGroupDataEngine()
+        public virtual GroupDataEngineBase GetGroupDataEngine()
         {
             return new GroupDataEngineBase();
         }

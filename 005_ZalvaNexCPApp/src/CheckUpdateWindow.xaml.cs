@@ -60,7 +60,7 @@ namespace ZalvaNex.CP.App
                 _newVersion = Version.Parse(appInfo.Attribute("Version").Value);
                 // A version the user chose to stop hearing about, or any older one, is not
                 // announced; the stored default "0.0.0" lets every real version through.
-                if (Version.Parse(CoreApp.Current.CurClient.UserSettings.GetAttributeValue<string>("NoNoticeAppVerison", "0.0.0", SETTING_NODE_NAME)) >= _newVersion)
+                if (Version.Parse(CoreApp.Current.CurrentClient.UserSettings.GetAttributeValue<string>("NoNoticeAppVerison", "0.0.0", SETTING_NODE_NAME)) >= _newVersion)
                 {
                     return;
                 }
@@ -69,7 +69,7 @@ namespace ZalvaNex.CP.App
                 {
                     return;
                 }
-                if (!CoreApp.Current.ExtendProperties.HideContactInfo)
+                if (!LotteryApp.CurApp.ExtendProperties.HideContactInfo)
                 {
                     HyperlinkButton_NewApp.Content = "点击下载最新版本：" + appInfo.Attribute("Name").Value + " " + appInfo.Attribute("Version").Value;
                     HyperlinkButton_NewApp.NavigateUri = new Uri(appInfo.Attribute("Url").Value, UriKind.Absolute);
@@ -95,7 +95,7 @@ namespace ZalvaNex.CP.App
             // before the window can be shown.
             if (CheckBox_NewNotice.IsChecked == true)
             {
-                CoreApp.Current.CurClient.UserSettings.SetAttributeValue("NoNoticeAppVerison", _newVersion.ToString(), SETTING_NODE_NAME);
+                CoreApp.Current.CurrentClient.UserSettings.SetAttributeValue("NoNoticeAppVerison", _newVersion.ToString(), SETTING_NODE_NAME);
             }
         }
     }

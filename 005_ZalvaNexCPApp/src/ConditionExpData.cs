@@ -1,6 +1,3 @@
-using ZalvaNex.Data;
-using ZalvaNex.Data.Component;
-
 namespace ZalvaNex.CP.App {
     /// <summary>
     /// 指示一个自定义条件表达式的计算结果数据

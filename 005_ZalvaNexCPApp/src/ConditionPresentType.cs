@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ZalvaNex.CP.Core;
 
 namespace ZalvaNex.CP.App
 {
@@ -11,6 +10,7 @@ namespace ZalvaNex.CP.App
     {
         Auto,
         Code,
-        Chart
+        Chart,
+        Smart = Auto
     }
 }

@@ -8,8 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Media.Animation;
 
 using ZalvaNex.Controls;
-using ZalvaNex.Data;
-using ZalvaNex.Data.Component;
 
 namespace ZalvaNex.CP.App {
     /// <summary>

@@ -30,7 +30,7 @@ namespace ZalvaNex.CP.App {
             this.Loaded += new RoutedEventHandler(DataEditWindow_Loaded);
         }
 
-        public DataEditWindow(Data.LotteryData data)
+        public DataEditWindow(LotteryData data)
             : this() {
             _sourceData = data;
         }
@@ -42,7 +42,7 @@ namespace ZalvaNex.CP.App {
         /// <summary>
         /// 字段_SourceData：要修改的开奖数据
         /// </summary>
-        private Data.LotteryData _sourceData;
+        private LotteryData _sourceData;
 
         private int _actualLotteryNumberCount;
 
@@ -140,7 +140,7 @@ namespace ZalvaNex.CP.App {
 
                 // The record size follows the editor count, and editors map to Data entries by
                 // position, so the container must hold only NumberEditors.
-                Data.LotteryData data = new Data.LotteryData(DataEditContainer.Children.Count) {
+                LotteryData data = new LotteryData(DataEditContainer.Children.Count, null) {
                     Term = term,
                     TermDate = DateTime.Now
                 };
@@ -170,7 +170,7 @@ namespace ZalvaNex.CP.App {
 
                 int term = (int)NumberEditor_DataTerm.Value;
 
-                Data.LotteryData data = new Data.LotteryData(DataEditContainer.Children.Count) {
+                LotteryData data = new LotteryData(DataEditContainer.Children.Count, null) {
                     Term = term,
                     TermDate = _sourceData.TermDate
                 };

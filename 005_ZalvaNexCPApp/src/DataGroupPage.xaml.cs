@@ -8,8 +8,6 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Media;
 using System.Xml.Linq;
-using ExtendedDataGrid.Conditions;
-using Ponent.Business.Core.Logging;
 using ZalvaNex.Controls;
 using ZalvaNex.Controls.DataModel;
 using System.ComponentModel;

@@ -606,7 +606,7 @@ namespace ZalvaNex.CP.App
 
             var title = "选择" + Group + (RangeType == RangeType.TuoDan ? "拖码" : RangeType == RangeType.DanMa ? "胆码" : "要排除的号码");
 
-            var selectNumber = NumberSelectWindow.ShowNumberSelectDaliog(infos, Value, title: title, owner: Window.GetWindow(this));
+            var selectNumber = NumberSelectWindow.ShowNumberSelectDaliog(infos, Value, windowTitle: title, owner: Window.GetWindow(this));
 
             // A null result means the dialog was cancelled, so the value is left unchanged.
             if (selectNumber != null)

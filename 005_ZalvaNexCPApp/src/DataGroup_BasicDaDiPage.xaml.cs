@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using ZalvaNex.Controls;
-using ZalvaNex.CP.App.Common;
 
 namespace ZalvaNex.CP.App
 {

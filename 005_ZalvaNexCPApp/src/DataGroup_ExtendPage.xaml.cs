@@ -119,7 +119,7 @@ namespace ZalvaNex.CP.App
 		#region //扩展条件
 		private void Button_AddCodeCondition_Click_1(object sender, RoutedEventArgs e)
 		{
-			ExtendConditionEditWindow win = new ExtendConditionEditWindow(CurrentPlayType);
+			ExtendConditionEditWindow win = new ExtendConditionEditWindow(CurrentPlayType, null);
 			win.Owner = Window.GetWindow(this);
 			win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 			if (win.ShowDialog() == true)

@@ -543,7 +543,7 @@ namespace ZalvaNex.CP.App
                 this._nextDMSM = this._DMSMResultList[this._DMSMResultList.Count-1].Data;
                 // PlanDataTerm is the term after the newest loaded draw, i.e. the term being
                 // forecast.
-                PlanDataTerm = Convert.ToInt32(CoreApp.Current.CurrentLotteryInfo.GetNextDataTerm(dataSource[dataSource.Count-1].Term.ToString()));
+                PlanDataTerm = Convert.ToInt32(CoreApp.Current.CurrentLotteryInfo.GetNextDataTerm(dataSource[dataSource.Count-1].Term.ToString(), 1));
                 this.HasGroupCompleted = false;
                 // Same ratio as GetPlanCorrection: hits over settled results, with the pending
                 // last cycle excluded.
@@ -576,6 +576,7 @@ namespace ZalvaNex.CP.App
             if (dataSource == null) dataSource = this._dataSource;
             List<DMSMResult> DMSMResultList = DataPlanSubPage.ExecutePlan(plan, plan.CurParameterCopy, dataSource, this.PlanDataCount, false);
             if (DMSMResultList == null || DMSMResultList.Count == 0) return 0;
+#if false // BasicNormPlan 为 004 旧版计划，不在编译中，CoreNormManager 不创建它
             //防止组连对数量过大
             if (plan is BasicNormPlan && plan.MaxDMSMCount <= 3)
             {
@@ -605,6 +606,7 @@ namespace ZalvaNex.CP.App
                 if (groupCount < 8 || maxCount > 5)
                     return 0;
             }
+#endif
             return (float)DMSMResultList.Count(x => x.Result > 0) / (float)DMSMResultList.Count(x => x.Result != -1);
         }
 

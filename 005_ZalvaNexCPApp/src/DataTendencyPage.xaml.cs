@@ -10,7 +10,6 @@ using System.Text;
 using Visifire.Charts;
 using ZalvaNex.DataEngine;
 using ZalvaNex.Controls;
-using ZalvaNex.CP.App.Core;
 
 namespace ZalvaNex.CP.App
 {

@@ -9,7 +9,6 @@ using System.Windows.Data;
 using System.Windows.Media;
 using ZalvaNex.DataEngine;
 using Visifire.Charts;
-using Visifire.Commons;
 using RenderAs = Visifire.Charts.RenderAs;
 
 namespace ZalvaNex.CP.App

@@ -1,5 +1,4 @@
 using ZalvaNex.Controls;
-using ZalvaNex.CP.App.ShellViews.Windows;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -9,7 +9,6 @@ using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Controls = ZalvaNex.Controls;
-using ZalvaNex.Application.Service;
 
 namespace ZalvaNex.CP.App
 {
@@ -301,7 +300,7 @@ namespace ZalvaNex.CP.App
             }
 
             var selectlist = NumberSelectWindow.ShowNumberSelectDaliog(items, selectItems,
-                 title: "断组-选择组号码", owner: Window.GetWindow(this));
+                 windowTitle: "断组-选择组号码", owner: Window.GetWindow(this));
 
             // A null result means the picker was cancelled and the group keeps its text.
             if (selectlist != null)

@@ -3,7 +3,9 @@ namespace ZalvaNex.CP.App
     public enum ConditionType
     {
         Include,
-        Exclude
+        Exclude,
+        遗漏 = Include,
+        杀号 = Exclude
     }
 
     public enum RangeType

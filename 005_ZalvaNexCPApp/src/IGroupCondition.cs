@@ -2,7 +2,6 @@ using System;
 using System.Xml.Linq;
 using System.Security.Cryptography;
 using ZalvaNex.Controls;
-using ZalvaNex.CP.Core;
 
 namespace ZalvaNex.CP.App
 {

@@ -1,5 +1,4 @@
 using System.Xml.Linq;
-using ZalvaNex.CP.Core;
 
 namespace ZalvaNex.CP.App
 {

@@ -1,5 +1,4 @@
 using System.Windows;
-using ZalvaNex.CP.Core;
 
 namespace ZalvaNex.CP.App
 {

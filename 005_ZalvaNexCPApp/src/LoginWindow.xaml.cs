@@ -347,7 +347,7 @@ namespace ZalvaNex.CP.App
                          }
                          catch
                          {
-                             CoreApp.Current.WriteNote("StartLogin返回的内容格式异常：" + e.Result, "note.log");
+                             DevTools.WriteNote("StartLogin返回的内容格式异常：" + e.Result, "note.log", CoreApp.Current.ConfigRootPath);
                              RGBMessageBox.Show("StartLogin返回的内容格式异常：" + e.Result, "网络错误", System.Windows.Window.GetWindow(this), RGBMesType.Warning);
                          }
                      }));
@@ -440,7 +440,7 @@ namespace ZalvaNex.CP.App
                 }
                 catch 
                 {
-                    CoreApp.Current.WriteNote("PreLogin返回的内容格式异常：" + e.Result, "note.log");
+                    DevTools.WriteNote("PreLogin返回的内容格式异常：" + e.Result, "note.log", CoreApp.Current.ConfigRootPath);
                     RGBMessageBox.Show("PreLogin返回的内容格式异常：" + e.Result, "网络错误", System.Windows.Window.GetWindow(this), RGBMesType.Warning);
                 }
                 // "-2" is treated as bad credentials, so the password box is cleared for a new
@@ -544,7 +544,7 @@ namespace ZalvaNex.CP.App
                 }
                 catch
                 {
-                    CoreApp.Current.WriteNote("Login返回的内容格式异常：" + e.Result, "note.log");
+                    DevTools.WriteNote("Login返回的内容格式异常：" + e.Result, "note.log", CoreApp.Current.ConfigRootPath);
                     RGBMessageBox.Show("Login返回的内容格式异常：" + e.Result, "网络错误", System.Windows.Window.GetWindow(this), RGBMesType.Warning);
                 }
                 if (xe.Attribute("Result").Value != "1")
@@ -676,7 +676,7 @@ namespace ZalvaNex.CP.App
             catch (Exception ex)
             {
                 RGBMessageBox.Show(ex.Message, "登陆异常错误", this, RGBMesType.Warning);
-                CoreApp.Current.WriteNote("正式登录返回的数据错误：" + e.Result, "note.log");
+                DevTools.WriteNote("正式登录返回的数据错误：" + e.Result, "note.log", CoreApp.Current.ConfigRootPath);
             }
         }
         #endregion

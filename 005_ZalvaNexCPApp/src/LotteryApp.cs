@@ -4,9 +4,6 @@ using System.Windows;
 using System.Xml.Linq;
 using System.Collections.Generic;
 using ZalvaNex.Controls;
-using ZalvaNex.CP.Core;
-using ZalvaNex.CP.DataSource;
-using ZalvaNex.CP.Norm;
 
 namespace ZalvaNex.CP.App
 {
@@ -27,7 +24,7 @@ namespace ZalvaNex.CP.App
             get
             {
                 if (_appConfig == null)
-                    _appConfig = ZalvaNex.CP.Core.AppLinker.Current.GetAppConfig();
+                    _appConfig = AppLinker.Current.GetAppConfig();
                 return _appConfig;
             }
         }

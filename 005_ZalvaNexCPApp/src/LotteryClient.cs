@@ -1,7 +1,4 @@
 using System;
-using ZalvaNex.CP.Core;
-using ZalvaNex.CP.Norm;
-using ZalvaNex.CP.DataSource;
 
 namespace ZalvaNex.CP.App
 {

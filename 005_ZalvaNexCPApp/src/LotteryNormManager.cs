@@ -1,5 +1,3 @@
-using ZalvaNex.CP.Core;
-
 namespace ZalvaNex.CP.App
 {
     /// <summary>

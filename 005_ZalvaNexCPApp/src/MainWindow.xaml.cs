@@ -13,7 +13,6 @@ using Ionic.Zip;
 using ZalvaNex.Controls;
 using ZalvaNex.CP;
 using ZalvaNex.CP.App;
-using ZalvaNex.CP.DataPlan;
 using WinForm = System.Windows.Forms;
 
 namespace ZalvaNex.CP.App

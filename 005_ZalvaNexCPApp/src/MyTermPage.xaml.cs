@@ -14,7 +14,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using ZalvaNex.Controls;
-using ZalvaNex.CP.App.Workflow;
 using System.Collections.ObjectModel;
 using System.Xml.Linq;
 using ZalvaNex.Security;

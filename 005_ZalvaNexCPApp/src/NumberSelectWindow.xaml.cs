@@ -6,7 +6,6 @@ using System.Windows;
 using ZalvaNex.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls;
-using ZalvaNex.CP.App.Core;
 
 namespace ZalvaNex.CP.App
 {

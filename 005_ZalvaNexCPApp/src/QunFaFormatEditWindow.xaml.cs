@@ -5,8 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using ZalvaNex.Controls;
-using ZalvaNex.WinAPI.Win32Api;
-using ZalvaNex.CP.STOComponent;
 using ZalvaNex.Security;
 
 namespace ZalvaNex.CP.App

@@ -14,7 +14,6 @@ using ZalvaNex.WinAPI;
 using Visifire.Charts;
 using System.ComponentModel;
 
-using ZalvaNex.CP.LotteryGuider;
 
 namespace ZalvaNex.CP.App
 {
@@ -42,10 +41,9 @@ namespace ZalvaNex.CP.App
         public PlanISearchWindow(IDataPlan plan, int planDataCount)
         {
             InitializeComponent();
-            // When the service state lies outside the Trial..UnBusiness range, the search count
+            // For a licensed user (ServiceState >= 0), the search count
             // cap rises from the XAML limit of 100 to 100000.
-            if (CoreApp.CurApp.CurClient.ServiceState > LotteryGuider.ServiceState.Trial
-                || CoreApp.CurApp.CurClient.ServiceState < LotteryGuider.ServiceState.UnBusiness)
+            if (CoreApp.CurApp.CurClient.ServiceState >= 0)
             {
                 NumberEditor_PSearchCount.MaxValue = 100000;
             }

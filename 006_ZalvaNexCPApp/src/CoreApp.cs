@@ -75,6 +75,7 @@ namespace ZalvaNex.CP.App {
         public bool AllowTry { get; private set; }
 
         public static CoreApp Current { get; private set; }
+        public static LotteryApp CurApp { get { return Current as LotteryApp; } }
 
         public static void SetCurrentApplication(CoreApp app) {
             // The application object can be set only once. A second call throws instead of

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 
-using ZalvaNex.Config;
-
 namespace ZalvaNex.CP.App
 {
     /// <summary>
@@ -41,7 +39,9 @@ namespace ZalvaNex.CP.App
         /// <summary>
         /// 杀码
         /// </summary>
-        SM
+        SM,
+        D = DM, DS = DM, Dan = DM, DanMa = DM, DingMa = DM, DefinedMulti = DM, 定码 = DM,
+        杀码 = SM
     }
 
     /// <summary>
@@ -64,7 +64,8 @@ namespace ZalvaNex.CP.App
         /// <summary>
         /// 数据不能重复的组合
         /// </summary>
-        DistrinctCombination
+        DistrinctCombination,
+        有序重号 = RepeatPermutation, 有序不重 = DistrinctPermutation, 无序重号 = RepeatCombination, 无序号码 = DistrinctCombination
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-using ZalvaNex.Config;
 using ZalvaNex.DataEngine;
 
 namespace ZalvaNex.CP.App
@@ -73,5 +72,6 @@ namespace ZalvaNex.CP.App
         /// 广东11选5龙虎和值单双预测方案
         /// </summary>
         Extend_YLHZDSPlan=14,
+        定位 = DSPlan, 公式 = GSPlan, 趣味 = DWDSPlan, 麻吃 = MCPlan,
     }
 }

@@ -68,7 +68,7 @@ namespace ZalvaNex.CP.App
                 var list = CoreApp.Current.CurrentClient.DataManager.DataSource;
                 if (list != null && list.Count > 0)
                 {
-                    Int32 StartClycleIndex = CoreApp.Current.CurrentClient.DataManager.GetLastSubClycleIndex(this.StartTerm);
+                    Int32 StartClycleIndex = DataPlanSubPage.GetLastSubClycleIndex(this.StartTerm);
                     // The term after the newest record. GetNextDataTerm returns a string, so it
                     // must parse back as an Int32.
                     Int32 lastTerm = Convert.ToInt32(CoreApp.Current.CurrentLotteryInfo.GetNextDataTerm(list[list.Count - 1].Term.ToString(), 1));
@@ -102,7 +102,7 @@ namespace ZalvaNex.CP.App
                     Int32 lastTerm = Convert.ToInt32(CoreApp.Current.CurrentLotteryInfo.GetNextDataTerm(list[list.Count - 1].Term.ToString(), 1));
                     if (CoreApp.Current.CurrentClient.PlanQunFaFormatManager.ShowRightIndex)
                     {
-                        Int32 StartClycleIndex = CoreApp.Current.CurrentClient.DataManager.GetLastSubClycleIndex(this.StartTerm);
+                        Int32 StartClycleIndex = DataPlanSubPage.GetLastSubClycleIndex(this.StartTerm);
                         return this.GetLastString(lastTerm, TermLength) + "（" + StartClycleIndex.ToString() + "）期 ";
                     }
                     else
