@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Linq;
 
 namespace ZalvaNex.CP
@@ -20,7 +21,7 @@ namespace ZalvaNex.CP
         public static double GetDouble(XElement config, string name)
         {
             string value = Get(config, name);
-            return string.IsNullOrWhiteSpace(value) ? 0 : Convert.ToDouble(value);
+            return string.IsNullOrWhiteSpace(value) ? 0 : Convert.ToDouble(value, CultureInfo.InvariantCulture);
         }
     }
 

@@ -125,26 +125,27 @@ namespace ZalvaNex.CP.App
         /// </summary>
         /// <param name="dataString">要批量更新的数据</param>
         /// <param name="dataSplitStrings1">数据期号、开奖号码、时间的分隔字符串数组</param>
-        /// <param name="dataSplitStrings2">开奖号码各个位置数字的分隔符</param>
+        /// <param name="dataSplitStrings2">开奖号码各个位置数字的分隔符；全为空时每个字符是一个号码</param>
         /// <param name="append">是否将数据 追加到 原有数据之后</param>
         public void ImportData(string dataString, string[] dataSplitStrings1, string[] dataSplitStrings2, bool append = true)
         {
-            // Each non-empty line is one draw: term, numbers and date, split by dataSplitStrings1
-            // in that order; numbers are split again by dataSplitStrings2.
+            // Each non-empty line is one draw: term, numbers and an optional date (the rest of the
+            // line), split by dataSplitStrings1 in that order; numbers are split again by
+            // dataSplitStrings2.
             string[] datas = dataString.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             LotteryData first = null;
             List<LotteryData> temp = new List<LotteryData>();
             foreach (var item in datas)
             {
-                var tempData = item.Split(dataSplitStrings1, StringSplitOptions.RemoveEmptyEntries);
-                var temp2 = tempData[1].Split(dataSplitStrings2, StringSplitOptions.RemoveEmptyEntries);
+                var tempData = item.Split(dataSplitStrings1, 3, StringSplitOptions.RemoveEmptyEntries);
+                var temp2 = dataSplitStrings2.All(string.IsNullOrEmpty) ? tempData[1].Select(x => x.ToString()).ToArray() : tempData[1].Split(dataSplitStrings2, StringSplitOptions.RemoveEmptyEntries);
                 // Links to the previous imported line, so the lines must already be in ascending
                 // term order.
                 var data = new LotteryData(temp2.Length, first);
                 // A malformed line throws here and aborts the whole import before DataSource is
                 // touched.
                 data.Term = Convert.ToInt32(tempData[0]);
-                data.TermDate = Convert.ToDateTime(tempData[2]);
+                data.TermDate = tempData.Length > 2 ? Convert.ToDateTime(tempData[2]) : default(DateTime);
                 for (int i = 0; i < data.Data.Length; i++)
                 {
                     data.Data[i].Value = Convert.ToSingle(temp2[i]);
@@ -211,11 +212,16 @@ namespace ZalvaNex.CP.App
         }
 
 
+        public void ImportData(string dataString, string dataSplitString1, string dataSplitString2, bool append = true)
+        {
+            this.ImportData(dataString, new string[] { dataSplitString1 }, new string[] { dataSplitString2 }, append);
+        }
+
         /// <summary>
         /// Produces the same layout ImportData reads, one draw per CRLF-terminated line, so an
-        /// export with the default separators can be imported again.
+        /// export can be imported again with the same separators.
         /// </summary>
-        public string ExportData(string dataSplitString1="\t",string dataSplitString2=",")
+        public string ExportData(string dataSplitString1="\t",string dataSplitString2=",", bool containTime = true)
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             var len = CoreApp.Current.CurrentLotteryInfo.NumberStringLen;
@@ -224,8 +230,11 @@ namespace ZalvaNex.CP.App
                 sb.Append(item.Term.ToString());
                 sb.Append(dataSplitString1);
                 sb.Append(item.Data.ToSplitNumberString(len, dataSplitString2));
-                sb.Append(dataSplitString1);
-                sb.Append(item.TermDate.ToString("yyyy-MM-dd HH:mm:ss"));
+                if (containTime)
+                {
+                    sb.Append(dataSplitString1);
+                    sb.Append(item.TermDate.ToString("yyyy-MM-dd HH:mm:ss"));
+                }
                 sb.Append("\r\n");
             }
             return sb.ToString();
@@ -286,10 +295,10 @@ namespace ZalvaNex.CP.App
                 this.DataSource.Insert(this.DataSource.IndexOf(nextDataItem), newData);
             }
 
-            // Adding an old term to a full list inserts it at the front and then removes it again,
-            // but its neighbour's links to it remain.
+            // Trimming a full list drops the oldest draws and cuts the new head's link to them.
             while (this.DataSource.Count > this.MaxDataCount)
             {
+                this.DataSource[0].NextData = null;
                 this.DataSource.RemoveAt(0);
             }
 
@@ -436,8 +445,7 @@ namespace ZalvaNex.CP.App
 
 
         /// <summary>
-        /// Sorting by the ID attribute as a string is ordinal, so terms of different digit counts
-        /// sort wrongly, e.g. "100" before "99".
+        /// Loads the draws sorted by term.
         /// </summary>
         private void LoadXmlDataStream(XElement dataxml)
         {
@@ -448,7 +456,7 @@ namespace ZalvaNex.CP.App
                 temps.Add(item);
             }
 
-            foreach (var item in temps.OrderBy(x => x.Attribute("ID").Value))
+            foreach (var item in temps.OrderBy(x => Convert.ToInt32(x.Attribute("ID").Value)))
             {
                 // Either '|' or ',' is accepted as a number separator in stored data.
                 var temp = item.Attribute("CPData").Value.Replace('|', ',');

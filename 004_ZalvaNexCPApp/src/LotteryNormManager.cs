@@ -71,11 +71,9 @@ namespace ZalvaNex.CP.App
                 dictionary = new Dictionary<float, string>(current.Elements("Item").Count<XElement>());
                 foreach (var current2 in current.Elements("Item"))
                 {
-                    // Keys are parsed as integers and then stored as floats, so a non-integer key
-                    // in the XML throws.
-                    dictionary.Add(Convert.ToInt32(current2.Attribute("Key").Value), current2.Attribute("Value").Value);
+                    dictionary.Add(Convert.ToSingle(current2.Attribute("Key").Value), current2.Attribute("Value").Value);
                 }
-                LotteryDataNorm.Maps.Add(current.Attribute("Name").Value, dictionary);
+                LotteryDataNorm.Maps[current.Attribute("Name").Value] = dictionary;
             }
         }
 

@@ -186,7 +186,7 @@ namespace ZalvaNex.CP.App {
                 return;
             }
 
-            // Runs on a thread-pool thread through the delegate's BeginInvoke; only the Dispatcher
+            // Runs on a thread-pool thread; only the Dispatcher
             // callback may touch controls. Duplicates inside A stay duplicated in the result.
             Action action = new Action(() => {
                 List<List<byte>> resultData = new List<List<byte>>();
@@ -203,7 +203,7 @@ namespace ZalvaNex.CP.App {
             // Set before the work starts so the indicator covers the whole run; the Dispatcher
             // callback turns it off.
             ProgressIndicatorMain.IsIndicating = true;
-            action.BeginInvoke(null, null);
+            System.Threading.Tasks.Task.Run(action);
         }
 
         private void Button_QuJiaoJi_Click(object sender, RoutedEventArgs e) {
@@ -237,7 +237,7 @@ namespace ZalvaNex.CP.App {
                 }));
             });
             ProgressIndicatorMain.IsIndicating = true;
-            action.BeginInvoke(null, null);
+            System.Threading.Tasks.Task.Run(action);
         }
 
         private void Button_QiuChaJi_Click(object sender, RoutedEventArgs e) {
@@ -265,7 +265,7 @@ namespace ZalvaNex.CP.App {
                 }));
             });
             ProgressIndicatorMain.IsIndicating = true;
-            action.BeginInvoke(null, null);
+            System.Threading.Tasks.Task.Run(action);
         }
 
         private void Button_QiuBingJi_Click(object sender, RoutedEventArgs e) {
@@ -299,7 +299,7 @@ namespace ZalvaNex.CP.App {
                 }));
             });
             ProgressIndicatorMain.IsIndicating = true;
-            action.BeginInvoke(null, null);
+            System.Threading.Tasks.Task.Run(action);
         }
 
         #endregion

@@ -1871,8 +1871,8 @@ namespace ZalvaNex.CP.App
             
             //整个剩余的周期算一遍。
             int index=-1;
-            // The upper bound is inclusive. The extra pass at i == count takes data.NextData, the
-            // draw not yet in the source, and so produces the open forecast for the coming term.
+            // The upper bound is inclusive. The extra pass at i == count stands for the coming
+            // term, which has only its term number, and so produces the open forecast for it.
             // No correctness check runs on that pass.
             for (int i = startIndex; i <= lotteryDataSourceCount; i++)
             {
@@ -1882,7 +1882,7 @@ namespace ZalvaNex.CP.App
                 }
                 else
                 {
-                    data = data.NextData;
+                    data = new LotteryData(0, null) { Term = Convert.ToInt32(CoreApp.Current.CurrentLotteryInfo.GetNextDataTerm(data.Term.ToString(), 1)) };
                 }
                 // index is the position of the current row inside the running cycle. It is reset
                 // to 0 whenever a new cycle starts, e.g. PlanCycle 3 gives positions 0, 1, 2.
@@ -1897,7 +1897,7 @@ namespace ZalvaNex.CP.App
                     {
                         StartTerm = data.Term,
                         EndTerm = Convert.ToInt32(CoreApp.Current.CurrentLotteryInfo.GetNextDataTerm(data.Term.ToString(), planParameter.PlanCycle-1)),
-                        Data=plan.GetDMSM(data.PrevData, planParameter)
+                        Data=plan.GetDMSM(lotteryDataSource[i - 1], planParameter)
                     };
 
                     // Only cycles starting in the last planDataCount rows are returned. Older rows
@@ -1956,13 +1956,13 @@ namespace ZalvaNex.CP.App
             this.DataGrid_Main.Focus();
             // Runs off the UI thread so the menu can close and the grid can take focus. CopyData
             // then sends Ctrl+C to the focused grid after 100 ms.
-            new Action(CopyData).BeginInvoke(null, null);
+            System.Threading.Tasks.Task.Run(CopyData);
             
         }
 
         private void ContextMenuItem2_Click(object sender, RoutedEventArgs e)
         {
-            new Action(CopyData).BeginInvoke(null, null);
+            System.Threading.Tasks.Task.Run(CopyData);
         }
 
         private void CopyData()

@@ -192,7 +192,7 @@ namespace ZalvaNex.CP.App
                         // The last argument false marks a full import; the append button passes
                         // true. Any exception from parsing or saving is reported as a format
                         // error.
-                        CoreApp.CurApp.CurClient.DataManager.ImportData(content, new[] { win1.Split1 }, new[] { win1.Split2 }, false);
+                        CoreApp.CurApp.CurClient.DataManager.ImportData(content, win1.Split1, win1.Split2, false);
                         CoreApp.CurApp.CurClient.DataManager.SaveData();
 
                         RGBMessageBox.Show("数据导入成功。", "信息提示");
@@ -231,7 +231,7 @@ namespace ZalvaNex.CP.App
                     {
                         // Passing true appends the file's draws to the existing data instead of
                         // using the full import path.
-                        CoreApp.CurApp.CurClient.DataManager.ImportData(content, new[] { win1.Split1 }, new[] { win1.Split2 }, true);
+                        CoreApp.CurApp.CurClient.DataManager.ImportData(content, win1.Split1, win1.Split2, true);
                         CoreApp.CurApp.CurClient.DataManager.SaveData();
 
                         RGBMessageBox.Show("数据导入成功。", "信息提示");
@@ -260,7 +260,7 @@ namespace ZalvaNex.CP.App
             saveDialog1.FileName = CoreApp.Current.CurrentLotteryInfo.Name + "开奖数据";
             if (saveDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                var content = CoreApp.CurApp.CurClient.DataManager.ExportData(win1.Split1, win1.Split2);
+                var content = CoreApp.CurApp.CurClient.DataManager.ExportData(win1.Split1, win1.Split2, win1.ContainTime);
                 string path = saveDialog1.FileName;
                 FileSystem.SaveSafeFileForString(content, path);
 

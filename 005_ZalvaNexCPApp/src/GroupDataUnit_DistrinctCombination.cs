@@ -53,8 +53,8 @@ namespace ZalvaNex.CP.App
                 else
                 {
                     // After this slot steps up, every later slot restarts one above its
-                    // predecessor.
-                    return Next.GoNextData_B();
+                    // predecessor; if they no longer fit below MaxValue, the carry passes on.
+                    return Next.GoNextData_B() || (Prev != null && Prev.GoNextData());
                 }
             }
             else
@@ -79,6 +79,7 @@ namespace ZalvaNex.CP.App
             else
             {
                 // One above the predecessor, for example 3 then 4, so no value repeats.
+                if (_data[_index - 1] >= _dataDuring.MaxValue) return false;
                 _data[_index] = (byte)(_data[_index - 1] + 1);
             }
 

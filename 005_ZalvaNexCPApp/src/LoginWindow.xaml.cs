@@ -353,14 +353,14 @@ namespace ZalvaNex.CP.App
                      }));
                 };
             ChangedBusyState(true);
-            // Started through a delegate's BeginInvoke so the request setup doesn't block the UI
+            // Started on a pool thread so the request setup doesn't block the UI
             // thread. The busy state is set first.
-            new Action(() =>
+            System.Threading.Tasks.Task.Run(() =>
             {
                 client.DownloadStringAsync(new Uri(CoreApp.Current.IndexServiceUrl
                     + "&Service=" + CoreApp.Current.ServiceID
                     + "&Type=xml", UriKind.Absolute));
-            }).BeginInvoke(null, null);
+            });
         }
 
         void PreLogin()

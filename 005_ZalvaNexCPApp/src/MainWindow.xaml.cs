@@ -310,11 +310,10 @@ namespace ZalvaNex.CP.App
                     TabControl_Main.Items.Add((RGBTabItem)tpItem);
                 }
             }
-            // Selection is cleared and _isPageListLoaded is set only after the tabs are added, so
-            // adding them neither builds pages nor overwrites the saved list. The actual selection
-            // is made later, on the timer.
+            // _isPageListLoaded is set only on the timer, after the selection the tab control makes
+            // by itself is cleared, so adding the tabs neither builds pages nor overwrites the saved
+            // list. The actual selection is made on the timer.
             TabControl_Main.SelectedItem = null;
-            _isPageListLoaded = true;
 
             DispatcherTimer timer = new DispatcherTimer() { Tag = strs[1] };
             timer.Tick += time_Tick;
@@ -336,6 +335,8 @@ namespace ZalvaNex.CP.App
             ProgressBar_WaittingPanel.Visibility = Visibility.Collapsed;
             ProgressBar_Waitting.IsIndeterminate = false;
             if (LotteryApp.CurApp.CurClient == null) return;
+            TabControl_Main.SelectedItem = null;
+            _isPageListLoaded = true;
 
             bool isNeedShowWindow = true;
             //自动创建终身的计划导出界面

@@ -281,7 +281,7 @@ namespace ZalvaNex.CP.App
 
 			// The request runs on a thread-pool thread. The busy indicator raised above is ended
 			// only from the dispatcher callbacks inside UpdateTermInfo.
-			action.BeginInvoke(key, value, null, null);
+			System.Threading.Tasks.Task.Run(() => action(key, value));
 		}
 
 		private void UpdateTermInfo(string key, string value)
@@ -409,7 +409,8 @@ namespace ZalvaNex.CP.App
 			{
 				// Name and dates are passed as null, and LoadTermUsers then omits those
 				// attributes.
-				action.BeginInvoke(this.PageController_Result.CurrentPage, null, null, null, null, null);
+				int pageIndex = this.PageController_Result.CurrentPage;
+				System.Threading.Tasks.Task.Run(() => action(pageIndex, null, null, null));
 				return;
 			}
 			DateTime? startDate = this.DateTimeEditor_StartDate.SelectedDataTime;
@@ -430,7 +431,9 @@ namespace ZalvaNex.CP.App
 				endDate = dt;
 			}
 
-			action.BeginInvoke(this.PageController_Result.CurrentPage, this.TextEditor_UserName.Text.Trim(), startDate, endDate, null, null);
+			int page = this.PageController_Result.CurrentPage;
+			string userName = this.TextEditor_UserName.Text.Trim();
+			System.Threading.Tasks.Task.Run(() => action(page, userName, startDate, endDate));
 		}
 
 		private void LoadTermUsers(int pageIndex, string userName, DateTime? startDate, DateTime? endDate)
@@ -642,7 +645,7 @@ namespace ZalvaNex.CP.App
 
 			Action<List<string>> action = new Action<List<string>>(this.DeleteTermUsers);
             CoreApp.Current.RaiseBeginBusy(this, 0, "请稍候...", null);
-			action.BeginInvoke(ids, null, null);
+			System.Threading.Tasks.Task.Run(() => action(ids));
 		}
 
 		private void DeleteTermUsers(List<string> ids)

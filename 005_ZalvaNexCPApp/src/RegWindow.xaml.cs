@@ -75,12 +75,12 @@ namespace ZalvaNex.CP.App
 
             ProgressIndicatorMain.IsIndicating = true;
 
-            new Action(() =>
+            System.Threading.Tasks.Task.Run(() =>
             {
                 webClient.DownloadStringAsync(
                     new Uri(CoreApp.Current.IndexServiceUrl + "?Service=" + CoreApp.Current.ServiceID + "&Type=xml",
                         UriKind.Absolute));
-            }).BeginInvoke(null, null);
+            });
         }
 
         /// <summary>

@@ -187,7 +187,7 @@ namespace ZalvaNex.CP.App
             // The request runs on a thread-pool thread so the window stays responsive. An
             // exception there, such as a network or parse failure, is never observed, so the
             // indicator keeps spinning.
-            action.BeginInvoke(userName, expiration, servicePermission, remarks, null, null);
+            System.Threading.Tasks.Task.Run(() => action(userName, expiration, servicePermission, remarks));
         }
 
         /// <summary>
@@ -316,7 +316,8 @@ namespace ZalvaNex.CP.App
             Action<string, DateTime?, string, string> action = EditTermUser;
             ProgressIndicatorMain.IsIndicating = true;
             // The record is addressed by _sinfo.ID, and the read-only user name is not sent.
-            action.BeginInvoke(_sinfo.ID, expiration, servicePermission, remarks, null, null);
+            string id = _sinfo.ID;
+            System.Threading.Tasks.Task.Run(() => action(id, expiration, servicePermission, remarks));
         }
 
         private void EditTermUser(string id, DateTime? expiration, string servicePermission, string remarks)
@@ -416,7 +417,7 @@ namespace ZalvaNex.CP.App
             }
             Action<List<string>, string> action = EditTermUserPermission;
             ProgressIndicatorMain.IsIndicating = true;
-            action.BeginInvoke(ids, servicePermission, null, null);
+            System.Threading.Tasks.Task.Run(() => action(ids, servicePermission));
         }
 
         private void EditTermUserPermission(List<string> ids, string servicePermission)

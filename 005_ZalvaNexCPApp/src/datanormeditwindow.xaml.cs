@@ -336,6 +336,10 @@ namespace ZalvaNex.CP.App
                 if(_valueMaps.Count != 0)
                 {
                     norm.MapName = ComboBox_ExistingMap.Text.Trim();
+                    var map = new Dictionary<float, string>();
+                    foreach (var item in _valueMaps)
+                        map[item.Value] = item.Name ?? "";
+                    LotteryDataNorm.Maps[norm.MapName] = map;
                 }
                 List<string> dependencyNormNames = res.Data as List<string>;
                 if (dependencyNormNames != null)

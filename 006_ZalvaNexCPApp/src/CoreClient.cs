@@ -623,7 +623,7 @@ namespace ZalvaNex.CP.App
             {
                 //获取所有要更新的期号
                 var newTerms = elData.Elements().Where(x => Convert.ToInt32(x.Attribute("ID").Value) > DataManager.LatestDataTerm)
-                    .OrderBy(y => y.Attribute("ID").Value).ToList();
+                    .OrderBy(y => Convert.ToInt32(y.Attribute("ID").Value)).ToList();
                 if (newTerms.Count > 0)
                 {
                     StringBuilder sb = new StringBuilder();

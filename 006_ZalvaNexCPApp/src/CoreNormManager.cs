@@ -42,7 +42,7 @@ namespace ZalvaNex.CP.App {
             foreach (var item in Children(this.SysNormConfig, "Groups")) {
                 GroupIndex[item.Attribute("Name").Value] = GroupIndex.Count;
             }
-            LotteryDataNorm.LoadMaps(this.SysNormConfig.Element("Maps") ?? new XElement("Maps"));
+            LotteryDataNorm.LoadMaps(new XElement("Maps", Children(this.SysNormConfig, "Maps"), Children(this._extendConfig, "Maps")));
             this.PlayTypes = Children(this.SysNormConfig, "PlayTypes").Select(x => new LotteryPlayType(x.Attribute("Name").Value,
                 x.Attribute("NumberIndexs").Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(y => Convert.ToInt32(y)),
                 (bool?)x.Attribute("BeCombination") ?? false)).ToArray();
@@ -145,6 +145,8 @@ namespace ZalvaNex.CP.App {
 
         private void SaveUserNorms() {
             this.UserElement("Norms").ReplaceNodes(this._userNorms.Select(x => x.ToXml()));
+            this.UserElement("Maps").ReplaceNodes(this._userNorms.Where(x => x.MapName != null && LotteryDataNorm.Maps.ContainsKey(x.MapName)).Select(x => x.MapName).Distinct()
+                .Select(x => new XElement("Map", new XAttribute("Name", x), LotteryDataNorm.Maps[x].Select(y => new XElement("Item", new XAttribute("Key", y.Key), new XAttribute("Value", y.Value))))));
             this.SaveExtendConfig();
             if (this.NormsCollectionChanged != null) {
                 this.NormsCollectionChanged(this, EventArgs.Empty);

@@ -34,7 +34,7 @@ namespace ZalvaNex.CP.App {
         public string Name { get; private set; }
         public string Group { get; private set; }
         public string Description { get; private set; }
-        public bool IsCustomPlan { get { return false; } }
+        public bool IsCustomPlan { get { return true; } }
         public bool CanScreenDataDuring { get { return this.Norm.MaxValue - this.Norm.MinValue > 1; } }
         public DMSMType DSType { get; private set; }
         public int MaxDMSMCount { get; private set; }

@@ -9,6 +9,7 @@ using ZalvaNex.CP.App;
 
 namespace ZalvaNex.Tests.App
 {
+    [Collection("App")]
     public class StartChainTests
     {
         private const string Digits = "314159265358979323846264338327950288419716939937510582097494459230781640628620899862803482534211706798214808651328230664709384460955058223172535940812848111745";
@@ -57,7 +58,7 @@ namespace ZalvaNex.Tests.App
             Assert.IsType<LotteryNormManager>(norms);
             Assert.Equal(new[] { "五星", "后三" }, norms.PlayTypes.Select(x => x.TypeName));
             Assert.Equal("万位", norms.GetDataNormList()[0].Name);
-            Assert.Equal(new[] { "后三组选", "和尾遗漏回追" }, norms.GetDataPlanList().Select(x => x.Name));
+            Assert.Equal(new[] { "后三组选", "和尾遗漏回追", "后二定位", "后二直选", "后二回追", "号码9位置", "个位遗漏回追" }, norms.GetDataPlanList().Select(x => x.Name));
 
             // The 和尾 plan picks the values missing longest, found by walking back through the draws.
             IDataPlan plan = norms.GetDataPlanList()[1];
