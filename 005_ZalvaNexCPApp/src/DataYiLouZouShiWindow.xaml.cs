@@ -516,9 +516,7 @@ namespace ZalvaNex.CP.App
                 }
                 //统计一组号码期内是否至少有一期有数据
                 int _omited = 0;
-                // This indexes every array up to DataDuring − 1, so each history must cover at
-                // least DataDuring draws.
-                for (int i = 0; i < this.DataDuring; i++)
+                for (int i = 0; i < _normsHistoryOmit.Min(x => x.Count); i++)
                 {
                     // A draw counts as a hit if any selected number appears in it. The group gap
                     // is the run of draws where none appear. Example with A = 0,0,1,1,0 and B =

@@ -349,6 +349,7 @@ namespace ZalvaNex.CP.App
             // Cleared first because this reload satisfies any deferred report change.
             this._needUpdateReports = false;
             this._reports = CoreApp.CurApp.CurClient.NormManager.GetDataReportList();
+            this._currentReport = null;
             this.NormListPresenter.ItemsSource = _reports;
             // Clearing the selection first makes the next assignment a real change, so
             // SelectionChanged fires and reloads the grid even when the same report is chosen

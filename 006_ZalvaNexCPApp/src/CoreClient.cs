@@ -204,6 +204,7 @@ namespace ZalvaNex.CP.App
                     return;
                 this._isAlarmMonitored = value;
                 this.UserLotterySettings.SetAttributeValue("IsAlarmMonitored", value.ToString());
+                this.RaiseAlarmSettingChanged(new RGBEventArgs());
             }
         }
         /// <summary>
