@@ -7,6 +7,9 @@ using System.Xml.Linq;
 using Xunit;
 using ZalvaNex.CP.App;
 
+// The application, its norm and data managers and LotteryDataNorm.Maps are static: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ZalvaNex.Tests.App
 {
     /// <summary>
