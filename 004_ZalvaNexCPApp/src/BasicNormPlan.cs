@@ -47,11 +47,25 @@ namespace ZalvaNex.CP.App
         /// </summary>
         public string Description { get { return Norm.Tip; } }
 
-        private ObservableCollection<PlanParameter> _parameters = new ObservableCollection<PlanParameter>();
+        private List<PlanParameter> _parameters = new List<PlanParameter>();
         /// <summary>
         /// 规划参数
         /// </summary>
-        public ObservableCollection<PlanParameter> Parameters { get { return _parameters; } }
+        public List<PlanParameter> Parameters { get { return _parameters; } }
+
+        public bool IsCustomPlan
+        {
+            get { return false; }
+        }
+
+        public bool CanScreenDataDuring
+        {
+            get { return false; }
+        }
+
+        public List<int> DataDuring { get; set; }
+
+        public Dictionary<int, string> SourceDataDuring { get; private set; }
 
         private PlanParameter _curParameterCopy = null;
         /// <summary>
@@ -99,21 +113,22 @@ namespace ZalvaNex.CP.App
         /// Needs CurParameterCopy set first. It throws if DMSMCount exceeds the number of modulus
         /// entries, or if no free number is left in the range.
         /// </summary>
-        public DMSMObject GetDMSM(LotteryData data)
+        public DMSMObject GetDMSM(LotteryData data, PlanParameter planParameter)
         {
+            PlanParameter parameter = planParameter ?? CurParameterCopy;
             int normValue = GetNormValue(data);
 
-            int transformModulusCount = CurParameterCopy.Modulus.Length;
+            int transformModulusCount = parameter.Modulus.Length;
             // The number of values in the indicator's range, used as the modulus, so the raw pick
             // falls within MinValue..MaxValue.
             int ds = MaxDMSMCount + 1;
 
-            List<int> numbers = new List<int>(CurParameterCopy.DMSMCount);
-            for (int i = 0; i < CurParameterCopy.DMSMCount; i++)
+            List<int> numbers = new List<int>(parameter.DMSMCount);
+            for (int i = 0; i < parameter.DMSMCount; i++)
             {
                 if (i < transformModulusCount)
                 {
-                    float normInt = CurParameterCopy.GetTransformModulu(i) + 1;
+                    float normInt = parameter.GetTransformModulu(i) + 1;
                     // The absolute value keeps the sum normInt + normValue positive, so the term
                     // modulus divisor is never below 1.
                     normValue = Math.Abs(normValue);
@@ -200,7 +215,7 @@ namespace ZalvaNex.CP.App
             {
                 result.Result = numbers.Contains(normValue) ? 0 : Int32.MaxValue;
             }
-            result.Data = GlobalManager.LotteryManager.GetDataStringForCurPlayType(data, GlobalManager.LotteryManager.CurrentLotteryInfo.NumberStringLen > 1 ? " " : "");
+            result.Data = data.Data.Select(x => x.Value).ToSplitNumberString(CoreApp.Current.CurrentLotteryInfo.NumberStringLen, CoreApp.Current.CurrentLotteryInfo.NumberStringLen > 1 ? " " : "");
 
             return result;
         }
@@ -229,10 +244,10 @@ namespace ZalvaNex.CP.App
         {
             if (_function == null)
             {
-                _dataVaribles = GlobalManager.NormManager.NewBasicNormVariables();
-                _function = NumberFunction.CreateFunction(GlobalManager.NormManager.GetActualExpression(Norm), _dataVaribles);
+                _dataVaribles = CoreApp.Current.CurrentClient.NormManager.NewBasicNormVariables();
+                _function = NumberFunction.CreateFunction(CoreApp.Current.CurrentClient.NormManager.GetActualExpression(Norm), _dataVaribles, null);
             }
-            List<int> indexs = GlobalManager.LotteryManager.CurrentPlayType.NumberIndexs;
+            List<int> indexs = Enumerable.Range(0, _dataVaribles.Length).ToList();
             for (int i = 0; i < indexs.Count; i++)
             {
                 _dataVaribles[indexs[i]].Data = data.Data[indexs[i]];

@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 
 namespace ZalvaNex.CP.App
 {
+#if false // DMSMResult、LotteryData、GSPlan 与 006 的同名类重复，编译 006 版本；此文件只编译 DWDSPlan
     /// <summary>
     /// 计划结果类，包含计划的完整信息：计划编号，胆码/杀码的区域，结束时间，预测对象，预测结果及得分
     /// </summary>
@@ -586,6 +587,7 @@ namespace ZalvaNex.CP.App
         }
     }
 
+#endif
     public class DWDSPlan : ZalvaNex.NotifyPropertyChangedBase, IDataPlan
     {
         public const string DEFAULT_GROUPNAME = "定位(直选)系列";
@@ -626,8 +628,22 @@ namespace ZalvaNex.CP.App
 
         public string Description { get; set; }
 
-        ObservableCollection<PlanParameter> _parameters = new ObservableCollection<PlanParameter>();
-        public ObservableCollection<PlanParameter> Parameters { get { return _parameters; } }
+        List<PlanParameter> _parameters = new List<PlanParameter>();
+        public List<PlanParameter> Parameters { get { return _parameters; } }
+
+        public bool IsCustomPlan
+        {
+            get { return false; }
+        }
+
+        public bool CanScreenDataDuring
+        {
+            get { return false; }
+        }
+
+        public List<int> DataDuring { get; set; }
+
+        public Dictionary<int, string> SourceDataDuring { get; private set; }
 
         public List<LotteryDataNorm> Norms { get; private set; }
 
@@ -679,16 +695,17 @@ namespace ZalvaNex.CP.App
             Index = xatt != null ? Convert.ToInt32(xatt.Value) : int.MaxValue;
         }
 
-        public DMSMObject GetDMSM(LotteryData data)
+        public DMSMObject GetDMSM(LotteryData data, PlanParameter planParameter)
         {
+            PlanParameter parameter = planParameter ?? this.CurParameterCopy;
             int[] resultData = GetNormValue(data);
-            int length = this.CurParameterCopy.Modulus.Length;
+            int length = parameter.Modulus.Length;
             List<List<int>> list = new List<List<int>>(this.Norms.Count);
 
             for (int i = 0; i < this.Norms.Count; i++)
             {
-                List<int> list2 = new List<int>(CurParameterCopy.DMSMCount);
-                for (int j = 0; j < this.CurParameterCopy.DMSMCount; j++)
+                List<int> list2 = new List<int>(parameter.DMSMCount);
+                for (int j = 0; j < parameter.DMSMCount; j++)
                 {
                     int v;
                     if (j < length)
@@ -696,7 +713,7 @@ namespace ZalvaNex.CP.App
                         // Same derivation as the shared group plan, but applied per position: each
                         // norm i gets its own list, wrapped into that norm's own
                         // MinValue..MaxValue.
-                        float value = CurParameterCopy.GetTransformModulu(j) + 1;
+                        float value = parameter.GetTransformModulu(j) + 1;
                         resultData[i] = Math.Abs(resultData[i]);
                         float t = Math.Abs((value + resultData[i]) / (data.Term % (value + resultData[i]) + 1) * value);
                         v = (int)(Math.Abs(t) % (Norms[i].MaxValue - Norms[i].MinValue + 1) + Norms[i].MinValue);
@@ -817,7 +834,7 @@ namespace ZalvaNex.CP.App
                 }
             }
 
-            m_Score.Data = GlobalManager.LotteryManager.GetDataStringForCurPlayType(data, GlobalManager.LotteryManager.CurrentLotteryInfo.NumberStringLen > 1 ? " " : "");
+            m_Score.Data = data.Data.Select(x => x.Value).ToSplitNumberString(CoreApp.Current.CurrentLotteryInfo.NumberStringLen, CoreApp.Current.CurrentLotteryInfo.NumberStringLen > 1 ? " " : "");
             return m_Score;
         }
 
@@ -863,12 +880,12 @@ namespace ZalvaNex.CP.App
 
         private void Init()
         {
-            _dataVaribles = GlobalManager.NormManager.NewBasicNormVariables();
-            var funs = new Dictionary<int, DataEngine.NumberFunction>();
+            _dataVaribles = CoreApp.Current.CurrentClient.NormManager.NewBasicNormVariables();
+            var funs = new Dictionary<string, DataEngine.NumberFunction>();
             _functions = new DataEngine.NumberFunction[Norms.Count];
             for (int i = 0; i < Norms.Count; i++)
             {
-                _functions[i] = DataEngine.NumberFunction.CreateFunction(GlobalManager.NormManager.GetActualExpression(Norms[i]), _dataVaribles, null, funs);
+                _functions[i] = DataEngine.NumberFunction.CreateFunction(CoreApp.Current.CurrentClient.NormManager.GetActualExpression(Norms[i]), _dataVaribles, null, funs);
             }
         }
 
@@ -883,7 +900,7 @@ namespace ZalvaNex.CP.App
                 Init();
             }
 
-            var nidxs = GlobalManager.LotteryManager.CurrentPlayType.NumberIndexs;
+            var nidxs = Enumerable.Range(0, _dataVaribles.Length).ToList();
             for (int i = 0; i < nidxs.Count; i++)
                 _dataVaribles[nidxs[i]].Data = data.Data[nidxs[i]];
 

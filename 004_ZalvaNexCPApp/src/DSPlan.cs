@@ -24,7 +24,7 @@ namespace ZalvaNex.CP.App
 
         private NumberFunction[] _functions;
 
-        private ObservableCollection<PlanParameter> _parameters = new ObservableCollection<PlanParameter>();
+        private List<PlanParameter> _parameters = new List<PlanParameter>();
 
         /// <summary>
         /// Start at the widest range so the constructor can narrow it to the overlap of all
@@ -54,13 +54,27 @@ namespace ZalvaNex.CP.App
 
         public string Description { get; set; }
 
-        public ObservableCollection<PlanParameter> Parameters
+        public List<PlanParameter> Parameters
         {
             get
             {
                 return this._parameters;
             }
         }
+
+        public bool IsCustomPlan
+        {
+            get { return false; }
+        }
+
+        public bool CanScreenDataDuring
+        {
+            get { return false; }
+        }
+
+        public List<int> DataDuring { get; set; }
+
+        public Dictionary<int, string> SourceDataDuring { get; private set; }
 
         public PlanParameter CurParameterCopy
         {
@@ -160,12 +174,13 @@ namespace ZalvaNex.CP.App
         /// Produces DMSMCount distinct numbers inside the shared range for this draw. Requires
         /// CurParameterCopy to be set and to hold at least DMSMCount modulus bytes, or it throws.
         /// </summary>
-        public DMSMObject GetDMSM(LotteryData data)
+        public DMSMObject GetDMSM(LotteryData data, PlanParameter planParameter)
         {
+            PlanParameter parameter = planParameter ?? this.CurParameterCopy;
             int[] normValue = this.GetNormValue(data);
-            int num = this.CurParameterCopy.Modulus.Length;
-            List<int> list = new List<int>(this.CurParameterCopy.DMSMCount);
-            for (int i = 0; i < this.CurParameterCopy.DMSMCount; i++)
+            int num = parameter.Modulus.Length;
+            List<int> list = new List<int>(parameter.DMSMCount);
+            for (int i = 0; i < parameter.DMSMCount; i++)
             {
                 if (i >= num)
                 {
@@ -177,7 +192,7 @@ namespace ZalvaNex.CP.App
                 {
                     // Each slot i gets its own multiplier from the modulus table, so different
                     // slots usually land on different numbers.
-                    float num3 = (float)this.CurParameterCopy.GetTransformModulu(i) + 1f;
+                    float num3 = (float)parameter.GetTransformModulu(i) + 1f;
                     // The absolute value is written back into normValue, so later slots see the
                     // non-negative values too.
                     normValue[j] = Math.Abs(normValue[j]);
@@ -267,7 +282,7 @@ namespace ZalvaNex.CP.App
                     objectResult.Result = ((num == this.StandardCount) ? 0 : 2147483647);
                     break;
             }
-            objectResult.Data = GlobalManager.LotteryManager.GetDataStringForCurPlayType(data, GlobalManager.LotteryManager.CurrentLotteryInfo.NumberStringLen > 1 ? " " : "");
+            objectResult.Data = data.Data.Select(x => x.Value).ToSplitNumberString(CoreApp.Current.CurrentLotteryInfo.NumberStringLen, CoreApp.Current.CurrentLotteryInfo.NumberStringLen > 1 ? " " : "");
             return objectResult;
         }
 
@@ -333,12 +348,12 @@ namespace ZalvaNex.CP.App
         {
             // Functions are compiled once against one shared variable set. GetNormValue fills and
             // clears that set on every call.
-            this._dataVaribles = GlobalManager.NormManager.NewBasicNormVariables();
-            Dictionary<int, NumberFunction> funcs = new Dictionary<int, NumberFunction>();
+            this._dataVaribles = CoreApp.Current.CurrentClient.NormManager.NewBasicNormVariables();
+            Dictionary<string, NumberFunction> funcs = new Dictionary<string, NumberFunction>();
             this._functions = new NumberFunction[this.Norms.Count];
             for (int i = 0; i < this.Norms.Count; i++)
             {
-                this._functions[i] = NumberFunction.CreateFunction(GlobalManager.NormManager.GetActualExpression(this.Norms[i]), this._dataVaribles, (Dictionary<string, string>)null, funcs);
+                this._functions[i] = NumberFunction.CreateFunction(CoreApp.Current.CurrentClient.NormManager.GetActualExpression(this.Norms[i]), this._dataVaribles, (Dictionary<string, string>)null, funcs);
             }
         }
 
@@ -354,7 +369,7 @@ namespace ZalvaNex.CP.App
             {
                 this.Init();
             }
-            List<int> numberIndexs = GlobalManager.LotteryManager.CurrentPlayType.NumberIndexs;
+            List<int> numberIndexs = Enumerable.Range(0, this._dataVaribles.Length).ToList();
             for (int i = 0; i < numberIndexs.Count; i++)
             {
                 this._dataVaribles[numberIndexs[i]].Data = data.Data[numberIndexs[i]];

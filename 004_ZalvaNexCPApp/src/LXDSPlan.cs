@@ -18,7 +18,7 @@ namespace ZalvaNex.CP.App
         private PlanParameter _curParameterCopy;
         private DataVariable[] _dataVaribles;
         private NumberFunction[] _functions;
-        private ObservableCollection<PlanParameter> _parameters = new ObservableCollection<PlanParameter>();
+        private List<PlanParameter> _parameters = new List<PlanParameter>();
 
         /// <summary>
         /// 默认构造函数
@@ -49,10 +49,24 @@ namespace ZalvaNex.CP.App
 
         public string Description { get; set; }
 
-        public ObservableCollection<PlanParameter> Parameters
+        public List<PlanParameter> Parameters
         {
             get { return _parameters; }
         }
+
+        public bool IsCustomPlan
+        {
+            get { return false; }
+        }
+
+        public bool CanScreenDataDuring
+        {
+            get { return false; }
+        }
+
+        public List<int> DataDuring { get; set; }
+
+        public Dictionary<int, string> SourceDataDuring { get; private set; }
 
         public PlanParameter CurParameterCopy
         {
@@ -131,19 +145,20 @@ namespace ZalvaNex.CP.App
         /// <summary>
         /// Row i holds the picks for norm i, so Count must not exceed Norms.Count.
         /// </summary>
-        public DMSMObject GetDMSM(LotteryData data)
+        public DMSMObject GetDMSM(LotteryData data, PlanParameter planParameter)
         {
+            PlanParameter parameter = planParameter ?? CurParameterCopy;
             int[] normValues = GetNormValue(data);
-            int modulusCount = CurParameterCopy.Modulus.Length;
+            int modulusCount = parameter.Modulus.Length;
             List<List<int>> dmsms = new List<List<int>>(Count);
             for (int i = 0; i < Count; i++)
             {
-                List<int> dmsm = new List<int>(CurParameterCopy.DMSMCount);
-                for (int j = 0; j < CurParameterCopy.DMSMCount; j++)
+                List<int> dmsm = new List<int>(parameter.DMSMCount);
+                for (int j = 0; j < parameter.DMSMCount; j++)
                 {
                     if (j < modulusCount)
                     {
-                        float modulus = CurParameterCopy.GetTransformModulu(j) + 1;
+                        float modulus = parameter.GetTransformModulu(j) + 1;
                         // This overwrites normValues[i] with its absolute value, matching
                         // ExtendNormPlan.
                         normValues[i] = Math.Abs(normValues[i]);
@@ -235,7 +250,7 @@ namespace ZalvaNex.CP.App
             {
                 throw new Exception("不支持连续计划类杀码");
             }
-            result.Data = GlobalManager.LotteryManager.GetDataStringForCurPlayType(data, GlobalManager.LotteryManager.CurrentLotteryInfo.NumberStringLen>1?" ":"");
+            result.Data = data.Data.Select(x => x.Value).ToSplitNumberString(CoreApp.Current.CurrentLotteryInfo.NumberStringLen, CoreApp.Current.CurrentLotteryInfo.NumberStringLen > 1 ? " " : "");
             return result;
         }
 
@@ -282,12 +297,12 @@ namespace ZalvaNex.CP.App
 
         private void Init()
         {
-            _dataVaribles = GlobalManager.NormManager.NewBasicNormVariables();
-            Dictionary<int, NumberFunction> functionTable = new Dictionary<int, NumberFunction>();
+            _dataVaribles = CoreApp.Current.CurrentClient.NormManager.NewBasicNormVariables();
+            Dictionary<string, NumberFunction> functionTable = new Dictionary<string, NumberFunction>();
             this._functions = new NumberFunction[Norms.Count];
             for (int j = 0; j < this.Norms.Count; j++)
             {
-                this._functions[j] = (NumberFunction.CreateFunction(GlobalManager.NormManager.GetActualExpression(this.Norms[j]), _dataVaribles, null, functionTable));
+                this._functions[j] = (NumberFunction.CreateFunction(CoreApp.Current.CurrentClient.NormManager.GetActualExpression(this.Norms[j]), _dataVaribles, null, functionTable));
             }
         }
 
@@ -297,12 +312,10 @@ namespace ZalvaNex.CP.App
             {
                 Init();
             }
-            List<int> indexs = GlobalManager.LotteryManager.CurrentPlayType.NumberIndexs;
+            List<int> indexs = Enumerable.Range(0, _dataVaribles.Length).ToList();
             for (int i = 0; i < indexs.Count; i++)
             {
-                // Unlike ExtendNormPlan, this copies values into the existing Data objects and
-                // never clears them afterwards.
-                _dataVaribles[indexs[i]].Data.Value = data.Data[indexs[i]].Value;
+                _dataVaribles[indexs[i]].Data = data.Data[indexs[i]];
             }
 
             int[] normValues = new int[Norms.Count];

@@ -130,7 +130,6 @@ namespace ZalvaNex.CP.App
                 return;
             }
             List<string> dataPositions = null;
-#if false // DSPlan、DWDSPlan 为 004 旧版计划，不在编译中，CoreNormManager 不创建它们
             if (_curDataPlan is DSPlan)
             {
                 // Setting SelectedItem raises SelectionChanged, which runs LoadCustomPlanData.
@@ -140,20 +139,15 @@ namespace ZalvaNex.CP.App
                 dataPositions = (_curDataPlan as DSPlan).Norms.Select(x => x.Name).ToList();
             }
             else if (_curDataPlan is GSPlan)
-#else
-            if (_curDataPlan is GSPlan)
-#endif
             {
                 ComboBox_CustomPlanBuilderList.SelectedItem = CoreApp.CurApp.CurClient.NormManager.GetAllCustomPlanBuilders().FirstOrDefault(x => x.CustomPlanType == PlanType.公式);
                 dataPositions = (_curDataPlan as GSPlan).Norms.Select(x => x.Name).ToList();
             }
-#if false
             else if (_curDataPlan is DWDSPlan)
             {
                 ComboBox_CustomPlanBuilderList.SelectedItem = CoreApp.CurApp.CurClient.NormManager.GetAllCustomPlanBuilders().FirstOrDefault(x => x.CustomPlanType == PlanType.趣味);
                 dataPositions = (_curDataPlan as DWDSPlan).Norms.Select(x => x.Name).ToList();
             }
-#endif
             else if (_curDataPlan is MCPlan)
             {
                 var curBuilder = CoreApp.CurApp.CurClient.NormManager.GetAllCustomPlanBuilders().FirstOrDefault(x => x.CustomPlanType == PlanType.麻吃);

@@ -576,7 +576,6 @@ namespace ZalvaNex.CP.App
             if (dataSource == null) dataSource = this._dataSource;
             List<DMSMResult> DMSMResultList = DataPlanSubPage.ExecutePlan(plan, plan.CurParameterCopy, dataSource, this.PlanDataCount, false);
             if (DMSMResultList == null || DMSMResultList.Count == 0) return 0;
-#if false // BasicNormPlan 为 004 旧版计划，不在编译中，CoreNormManager 不创建它
             //防止组连对数量过大
             if (plan is BasicNormPlan && plan.MaxDMSMCount <= 3)
             {
@@ -606,7 +605,6 @@ namespace ZalvaNex.CP.App
                 if (groupCount < 8 || maxCount > 5)
                     return 0;
             }
-#endif
             return (float)DMSMResultList.Count(x => x.Result > 0) / (float)DMSMResultList.Count(x => x.Result != -1);
         }
 

@@ -101,7 +101,6 @@ namespace ZalvaNex.CP.App
                 return null;
             }
 
-#if false // BasicNormPlan、DSPlan、DWDSPlan 为 004 旧版计划，不在编译中，CoreNormManager 不创建它们
             // A single-indicator plan becomes a direct condition: defined-multi plans map to 遗漏
             // and all others to 杀号.
             if (plan is BasicNormPlan)
@@ -158,7 +157,6 @@ namespace ZalvaNex.CP.App
                     return condition;
                 }
             }
-#endif
 
             if (plan is GSPlan)
             {
@@ -194,7 +192,6 @@ namespace ZalvaNex.CP.App
                 }
             }
 
-#if false // 同上，DWDSPlan 不在编译中
             DWDSPlan dwdsPlan = plan as DWDSPlan;
 
             // Only positional plans whose standard count equals the norm count become a grouped
@@ -232,7 +229,6 @@ namespace ZalvaNex.CP.App
 
                 return resultGroup;
             }
-#endif
 
             // Fallback for all remaining plans: the raw group expression becomes an expression
             // condition after its norm references are checked.

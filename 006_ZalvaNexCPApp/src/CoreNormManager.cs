@@ -195,10 +195,10 @@ namespace ZalvaNex.CP.App {
         }
 
         /// <summary>
-        /// 保存自定义计划，同名的自定义计划被覆盖。支持公式（GSPlan，dataPositions为指标名称）和麻吃（MCPlan，dataPositions为关键号码）
+        /// 保存自定义计划，同名的自定义计划被覆盖。支持公式（GSPlan）、定位（DSPlan）、趣味（DWDSPlan），dataPositions为指标名称；麻吃（MCPlan），dataPositions为关键号码
         /// </summary>
         public ObjectResult SaveCustomPlan(string name, PlanType type, DMSMType dmsm, List<string> dataPositions, string remark) {
-            if (type != PlanType.GSPlan && type != PlanType.MCPlan) {
+            if (type != PlanType.GSPlan && type != PlanType.MCPlan && type != PlanType.DSPlan && type != PlanType.DWDSPlan) {
                 return new ObjectResult(-1, null, "不支持此类自定义计划。");
             }
             var plans = this.UserElement("Plans");
@@ -241,6 +241,10 @@ namespace ZalvaNex.CP.App {
             var norms = names.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => this.GetNorm(x)).ToList();
             IDataPlan plan;
             switch ((PlanType)Enum.Parse(typeof(PlanType), config.Attribute("Type").Value)) {
+                case PlanType.BasicNormPlan: plan = new BasicNormPlan(norms[0], (DMSMType)(int)config.Attribute("DSType")); break;
+                case PlanType.DSPlan: plan = new DSPlan(norms); break;
+                case PlanType.DWDSPlan: plan = new DWDSPlan(norms); break;
+                case PlanType.LXDSPlan: plan = new LXDSPlan(norms); break;
                 case PlanType.GSPlan: plan = new GSPlan(norms); break;
                 case PlanType.JXPlan: plan = new JXPlan(norms); break;
                 case PlanType.ExtendNormPlan: plan = new ExtendNormPlan(norms); break;

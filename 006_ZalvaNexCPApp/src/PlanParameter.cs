@@ -199,6 +199,20 @@ namespace ZalvaNex.CP.App
         }
 
         /// <summary>
+        /// Mixes three bytes: the byte at index, a byte picked from the first half, and a byte
+        /// picked from the second half. E.g. table length 10, m[i]=7: b2=m[7%5]=m[2]. With m[2]=3,
+        /// b3=m[3%5+5]=m[8]. The result is 7*3*m[8].
+        /// </summary>
+        public float GetTransformModulu(int index)
+        {
+            int num = this.Modulus.Length / 2;
+            byte b = this.Modulus[index];
+            byte b2 = this.Modulus[(int)(b % num)];
+            byte b3 = this.Modulus[(int)(b2 % num + num)];
+            return (float)(b * b2 * b3);
+        }
+
+        /// <summary>
         /// 重置参数值。
         /// </summary>
         public void ResetModulus()

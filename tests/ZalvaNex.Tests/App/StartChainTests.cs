@@ -58,7 +58,7 @@ namespace ZalvaNex.Tests.App
             Assert.IsType<LotteryNormManager>(norms);
             Assert.Equal(new[] { "五星", "后三" }, norms.PlayTypes.Select(x => x.TypeName));
             Assert.Equal("万位", norms.GetDataNormList()[0].Name);
-            Assert.Equal(new[] { "后三组选", "和尾遗漏回追", "后二定位", "后二直选", "后二回追", "号码9位置", "个位遗漏回追" }, norms.GetDataPlanList().Select(x => x.Name));
+            Assert.Equal(new[] { "后三组选", "和尾遗漏回追", "后二定位", "后二直选", "后二回追", "号码9位置", "个位遗漏回追", "和尾定码", "后三不定位", "后二定位定码", "连续两位定码" }, norms.GetDataPlanList().Select(x => x.Name));
 
             // The 和尾 plan picks the values missing longest, found by walking back through the draws.
             IDataPlan plan = norms.GetDataPlanList()[1];

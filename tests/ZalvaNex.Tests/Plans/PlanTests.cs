@@ -125,6 +125,52 @@ namespace ZalvaNex.Tests.Plans
         }
 
         [Fact]
+        public void OldPlanTypesAreBuiltFromTheConfigAndForecast()
+        {
+            List<LotteryData> d = Draws();
+            LotteryNormManager manager = AppFixture.Instance.NewNormManager();
+            Assert.IsType<BasicNormPlan>(Plan(manager, "和尾定码"));
+            WithClient(() =>
+            {
+                // All-zero coefficients: each pick starts from (1 + v) / (5 % (1 + v) + 1) of the
+                // norm value v of term 5 (9,0,3,4,5); a taken pick moves one up, then one down.
+                IDataPlan ds = Plan(manager, "后三不定位");
+                Assert.IsType<DSPlan>(ds);
+                // 百位 3 -> 2, 十位 4 -> 5, 个位 5 -> 1: 2 + 5 + 1 = 8 for every pick.
+                DMSMObject dmsm = ds.GetDMSM(d[4], new PlanParameter(ds.MaxDMSMCount) { DMSMCount = 3 });
+                Assert.Equal(new List<int> { 7, 8, 9 }, dmsm.ActualValue);
+                Assert.Equal("或(在(百位,7,8,9),在(十位,7,8,9),在(个位,7,8,9))", ds.GetGroupExpression(dmsm));
+                Assert.Equal(int.MaxValue, ds.CheckDMSMCorrection(d[5], dmsm).Result);
+                Assert.Equal(0, ds.CheckDMSMCorrection(d[1], dmsm).Result);
+                Assert.Equal("09751", ds.CheckDMSMCorrection(d[5], dmsm).Data);
+
+                // Each position on its own: 十位 4 -> 5, 4; 个位 5 -> 1, 0.
+                IDataPlan dw = Plan(manager, "后二定位定码");
+                Assert.IsType<DWDSPlan>(dw);
+                dmsm = dw.GetDMSM(d[4], new PlanParameter(dw.MaxDMSMCount) { DMSMCount = 2 });
+                Assert.Equal("45 - 01", dmsm.PresentString);
+                Assert.Equal("并(在(十位,4,5),在(个位,0,1))", dw.GetGroupExpression(dmsm));
+                Assert.Equal(int.MaxValue, dw.CheckDMSMCorrection(d[5], dmsm).Result);
+                Assert.Equal(0, dw.CheckDMSMCorrection(d[6], dmsm).Result);
+
+                // 和尾 of term 5 is 1 -> 1, 0.
+                IDataPlan basic = Plan(manager, "和尾定码");
+                dmsm = basic.GetDMSM(d[4], new PlanParameter(basic.MaxDMSMCount) { DMSMCount = 2 });
+                Assert.Equal(new List<int> { 0, 1 }, dmsm.ActualValue);
+                Assert.Equal(int.MaxValue, basic.CheckDMSMCorrection(d[3], dmsm).Result);
+                Assert.Equal(0, basic.CheckDMSMCorrection(d[5], dmsm).Result);
+
+                // Two neighbouring positions in turn: 万位 9 -> 1, 0 and 千位 0 -> 1, 0.
+                IDataPlan lx = Plan(manager, "连续两位定码");
+                Assert.IsType<LXDSPlan>(lx);
+                dmsm = lx.GetDMSM(d[4], new PlanParameter(lx.MaxDMSMCount) { DMSMCount = 2 });
+                Assert.Equal("10 - 10", dmsm.PresentString);
+                Assert.Equal(int.MaxValue, lx.CheckDMSMCorrection(d[3], dmsm).Result);
+                Assert.Equal(0, lx.CheckDMSMCorrection(d[5], dmsm).Result);
+            });
+        }
+
+        [Fact]
         public void PlanParameterResetCloneAndXmlRules()
         {
             var p = new PlanParameter(12) { Name = "公式1", DMSMCount = 4, PlanCycle = 2, LatestStartTerm = 5 };
@@ -161,16 +207,20 @@ namespace ZalvaNex.Tests.Plans
             int changed = 0;
             manager.PlansCollectionChanged += (s, e) => changed++;
 
-            Assert.Equal(new[] { PlanType.公式, PlanType.麻吃 }, manager.GetAllCustomPlanBuilders().Select(x => x.CustomPlanType));
-            Assert.Equal(-1, manager.SaveCustomPlan("定位计划", PlanType.定位, DMSMType.定码, new List<string> { "万位", "千位" }, "").Result);
+            Assert.Equal(new[] { PlanType.公式, PlanType.麻吃, PlanType.定位, PlanType.趣味 }, manager.GetAllCustomPlanBuilders().Select(x => x.CustomPlanType));
+            Assert.Equal(-1, manager.SaveCustomPlan("直选", PlanType.JXPlan, DMSMType.定码, new List<string> { "万位", "千位" }, "").Result);
             Assert.Equal(1, manager.SaveCustomPlan("前二杀", PlanType.公式, DMSMType.定码, new List<string> { "万位", "千位" }, "旧").Result);
             Assert.Equal(1, manager.SaveCustomPlan("前二杀", PlanType.公式, DMSMType.杀码, new List<string> { "万位", "千位" }, "前二杀码").Result);
             Assert.Equal(1, manager.SaveCustomPlan("12位置", PlanType.麻吃, DMSMType.定码, new List<string> { "1", "2" }, null).Result);
-            Assert.Equal(3, changed);
+            Assert.Equal(1, manager.SaveCustomPlan("前二定位", PlanType.定位, DMSMType.定码, new List<string> { "万位", "千位" }, null).Result);
+            Assert.Equal(1, manager.SaveCustomPlan("前二趣味", PlanType.趣味, DMSMType.杀码, new List<string> { "万位", "千位" }, null).Result);
+            Assert.Equal(5, changed);
 
             LotteryNormManager reread = AppFixture.Instance.NewNormManager(path);
             List<IDataPlan> custom = reread.GetDataPlanList().Where(x => x.Group == CustomPlanBuilder.GROUP).ToList();
-            Assert.Equal(new[] { "前二杀", "12位置" }, custom.Select(x => x.Name));
+            Assert.Equal(new[] { "前二杀", "12位置", "前二定位", "前二趣味" }, custom.Select(x => x.Name));
+            Assert.Equal(new[] { "万位", "千位" }, ((DSPlan)custom[2]).Norms.Select(x => x.Name));
+            Assert.Equal(DMSMType.SM, ((DWDSPlan)custom[3]).DSType);
             var sha = (GSPlan)custom[0];
             Assert.Equal(DMSMType.SM, sha.DSType);
             Assert.Equal("前二杀码", sha.Description);
@@ -187,7 +237,7 @@ namespace ZalvaNex.Tests.Plans
 
             Assert.Equal(-1, reread.DeleteCustomPlan(Plan(reread, "后三组选")).Result);
             Assert.Equal(1, reread.DeleteCustomPlan(sha).Result);
-            Assert.Equal(new[] { "12位置" }, AppFixture.Instance.NewNormManager(path).GetDataPlanList().Where(x => x.Group == CustomPlanBuilder.GROUP).Select(x => x.Name));
+            Assert.Equal(new[] { "12位置", "前二定位", "前二趣味" }, AppFixture.Instance.NewNormManager(path).GetDataPlanList().Where(x => x.Group == CustomPlanBuilder.GROUP).Select(x => x.Name));
         }
 
         [Fact]
