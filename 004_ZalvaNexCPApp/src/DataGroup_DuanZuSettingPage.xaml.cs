@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
 using ZalvaNex.Controls;
-using ZalvaNex.CP.Core;
 
 namespace ZalvaNex.CP.App
 {
@@ -15,17 +14,15 @@ namespace ZalvaNex.CP.App
 	/// </summary>
 	public partial class DataGroup_DuanZuSettingPage : UserControl, IGroupPage
 	{
-		public DataGroup_DuanZuSettingPage()
+		public DataGroup_DuanZuSettingPage(LotteryPlayType playType)
 		{
 			this.InitializeComponent();
 
+			CurrentPlayType = playType;
 			InitForCurrentPlayType();
 		}
 
-		void OnLotteryManager_CurrentPlayTypeChanged()
-		{
-			InitForCurrentPlayType();
-		}
+		public LotteryPlayType CurrentPlayType { get; private set; }
 
 		private void Button_Add_Click(object sender, RoutedEventArgs e)
 		{
@@ -35,7 +32,7 @@ namespace ZalvaNex.CP.App
 			var infos = new List<LotteryNumberInfo>();
 			foreach (var index in numberInfosGroups[numberGroup])
 			{
-				if (CoreClient.Current.LotteryManager.CurrentPlayType.NumberIndexs.Contains(index))
+				if (CurrentPlayType.NumberIndexs.Contains(index))
 				{
 					infos.Add(CoreApp.Current.CurrentLotteryInfo.NumberInfos[index]);
 				}
@@ -44,7 +41,7 @@ namespace ZalvaNex.CP.App
 			// Min and Max throw on an empty list, so at least one index of this group must belong
 			// to the current play type. InitForCurrentPlayType only creates buttons for such
 			// groups.
-			DuanZuSettingEditWindow wind = new DuanZuSettingEditWindow(infos.Min(x => x.MinValue), infos.Max(x => x.MaxValue), numberGroup, null);
+			DuanZuSettingEditWindow wind = new DuanZuSettingEditWindow(CurrentPlayType, infos.Min(x => x.MinValue), infos.Max(x => x.MaxValue), numberGroup, null);
 			wind.Owner = Window.GetWindow(this);
 			wind.Title = numberGroup + "断组设置";
 			wind.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -114,7 +111,7 @@ namespace ZalvaNex.CP.App
 					bool isContains = false;
 					foreach (var index in numberInfo.Value)
 					{
-						if (CoreClient.Current.LotteryManager.CurrentPlayType.NumberIndexs.Contains(index))
+						if (CurrentPlayType.NumberIndexs.Contains(index))
 						{
 							isContains = true;
 							break;
@@ -179,7 +176,7 @@ namespace ZalvaNex.CP.App
 			DataGroupPart_DuanZuCondition condition;
 			foreach (XElement xmlns in config.Elements("DuanZuSetting"))
 			{
-				condition = new DataGroupPart_DuanZuCondition(string.Empty);
+				condition = new DataGroupPart_DuanZuCondition(CurrentPlayType, string.Empty);
 				condition.LoadXml(xmlns);
 				// A condition saved without a group falls back to the first group key. This throws
 				// if the lottery has no groups.
@@ -204,9 +201,9 @@ namespace ZalvaNex.CP.App
 			List<string> exprs = new List<string>(WrapPanel_Condition.Children.Count);
 			foreach (DataGroupPart_DuanZuCondition cond in WrapPanel_Condition.Children)
 			{
-				if (cond.IsConditionEnabled && !string.IsNullOrWhiteSpace(cond.Expression))
+				if (cond.IsConditionEnabled && !string.IsNullOrWhiteSpace(cond.Expression.Data))
 				{
-					exprs.Add(cond.Expression);
+					exprs.Add(cond.Expression.Data);
 				}
 			}
 			if (exprs.Count == 0)
@@ -265,12 +262,16 @@ namespace ZalvaNex.CP.App
 			return result;
 		}
 
-		public void AddCondition(IDataPlan plan, DMSMObject data)
+		public void AddCondition(IGroupCondition condition)
 		{
-		}
-
-		public void AddCondition(List<AlarmInfo> alarmInfos)
-		{
+			var duanZuCondition = condition as DataGroupPart_DuanZuCondition;
+			if (duanZuCondition == null)
+			{
+				return;
+			}
+			duanZuCondition.OnAskDelete += new EventHandler(condition_OnAskDelete);
+			WrapPanel_Condition.Children.Add(duanZuCondition);
+			CheckConditionEmpty();
 		}
 
 		public void ClearCondition()
@@ -293,12 +294,6 @@ namespace ZalvaNex.CP.App
 
 		public void NotifyChangedGlobalInfo(GlobalInfoType changeType, params object[] p)
 		{
-			switch (changeType)
-			{
-				case GlobalInfoType.CurrentPlayTypeChange:
-					OnLotteryManager_CurrentPlayTypeChanged();
-					break;
-			}
 		}
 	}
 }

@@ -11,7 +11,6 @@ using System.Xml.Linq;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using System.Windows.Data;
-using ZalvaNex.CP.Templates;
 
 namespace ZalvaNex.CP.App
 {
@@ -36,12 +35,12 @@ namespace ZalvaNex.CP.App
         /// <summary>
         /// 初始化数据方案页面。
         /// </summary>
-        public DataGroup_NormPage()
+        public DataGroup_NormPage(LotteryPlayType playType)
         {
             InitializeComponent();
 
-            CoreClient.Current.LotteryManager.CurrentPlayTypeChanged += Current_CurrentPlayTypeChanged;
-            CoreClient.Current.NormManager.NormsCollectionChanged += NormManager_NormsCollectionChanged; ;
+            this.CurrentPlayType = playType;
+            CoreApp.Current.CurrentClient.NormManager.NormsCollectionChanged += NormManager_NormsCollectionChanged; ;
             // The shown code only adds, removes and clears this collection and never reassigns it,
             // so this single ItemsSource binding stays valid.
             this.FilterContainer.ItemsSource = this._allConditions;//绑定已弄条件源。
@@ -51,10 +50,11 @@ namespace ZalvaNex.CP.App
             this.UpdateShowNormList();//刷新显示的基本组号列表。
         }
 
-        private void Current_CurrentPlayTypeChanged(object sender, RGBValueChangedEventArgs e)
-        {
-            this.UpdateShowNormList();//刷新显示的基本组号列表。
-        }
+        /// <summary>
+        /// 当前玩法类型
+        /// </summary>
+        public LotteryPlayType CurrentPlayType { get; private set; }
+
         private void NormManager_NormsCollectionChanged(object sender, EventArgs e)
         {
             this.UpdateShowNormList();//刷新显示的基本组号列表。
@@ -99,7 +99,7 @@ namespace ZalvaNex.CP.App
         private void UpdateShowNormList()
         {
             //获取当前玩法的所有指标。
-            List<LotteryDataNorm> norms = CoreClient.Current.NormManager.GetDataNormsForCurrentPlayType();
+            List<LotteryDataNorm> norms = CoreApp.Current.CurrentClient.NormManager.GetDataNormList().Where(x => CoreApp.Current.CurrentClient.NormManager.CheckNormForPlayType(x, this.CurrentPlayType).Result == 1).ToList();
             //初始化指标显示项的集合。
             this._normList = new List<ListItemModel>(norms.Count);
             //循环加入数据指标项。
@@ -194,11 +194,18 @@ namespace ZalvaNex.CP.App
             }
 
             LotteryDataCondition condition = item.Header as LotteryDataCondition;
-            // The dialog receives the condition object itself, so edits made there appear in the
-            // list without copying back. ShowDialog blocks until it closes.
-            NumberSelectWindow window = new NumberSelectWindow(
-                item.Header as LotteryDataCondition) { Title = condition.Norm.Name + " 设置条件", Owner = Window.GetWindow(this) };
-            window.ShowDialog();
+            // The dialog offers the norm's values (named by its map where it has one) and its
+            // result is written back to the condition; a cancelled dialog returns null.
+            Dictionary<int, string> dicPick = new Dictionary<int, string>();
+            for (int i = (int)condition.Norm.MinValue; i <= (int)condition.Norm.MaxValue; i++)
+            {
+                dicPick.Add(i, condition.Norm.Map != null && condition.Norm.Map.ContainsKey(i) ? condition.Norm.Map[i] : i.ToString("D" + ((int)condition.Norm.MaxValue).ToString().Length));
+            }
+            string value = NumberSelectWindow.ShowNumberSelectDaliog(dicPick, condition.Value, condition.Norm.Tip, null, null, condition.Norm.Name + " 设置条件", Window.GetWindow(this));
+            if (value != null)
+            {
+                condition.Value = value;
+            }
         }
 
         #region IGroupPage 接口实现
@@ -382,22 +389,22 @@ namespace ZalvaNex.CP.App
         /// <summary>
         /// 增加条件。
         /// </summary>
-        public void AddCondition(IDataPlan plan, DMSMObject data)
+        public void AddCondition(IGroupCondition groupCondition)
         {
-            BasicNormPlan basicPlan = plan as BasicNormPlan;
-            if (basicPlan == null)
+            DataGroupPart_NormCondition normCondition = groupCondition as DataGroupPart_NormCondition;
+            if (normCondition == null)
             {
                 return;
             }
-            LotteryDataNorm norm = basicPlan.Norm;
+            LotteryDataNorm norm = normCondition.Norm;
             if (norm == null)
             {
                 return;
             }
             LotteryDataCondition condition = new LotteryDataCondition(norm)
             {
-                ExpressionType = plan.DSType==DMSMType.DanShi?ConditionType.等于:ConditionType.包含,
-                Value = (data.ActualValue as List<int>).ToSplitString(",")
+                ExpressionType = normCondition.ExpressionType,
+                Value = normCondition.Value
             };
 
             ListItemModelExtend newItem = new ListItemModelExtend()
@@ -422,6 +429,16 @@ namespace ZalvaNex.CP.App
         public void ClearCondition() 
         {
             this._allConditions.Clear();
+        }
+
+        public bool IsFrozen { get; set; }
+
+        public void Release()
+        {
+        }
+
+        public void NotifyChangedGlobalInfo(GlobalInfoType changeType, params object[] p)
+        {
         }
     }
 }

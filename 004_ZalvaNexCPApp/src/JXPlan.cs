@@ -10,6 +10,7 @@ using ZalvaNex.DataEngine;
 
 namespace ZalvaNex.CP.App
 {
+#if false
     /// <summary>
     /// Combines several indicators into one plan, with one number per indicator, kept in the same
     /// order as Norms.
@@ -327,6 +328,7 @@ namespace ZalvaNex.CP.App
             return normValue;
         }
     }
+#endif
 
 
     /// <summary>

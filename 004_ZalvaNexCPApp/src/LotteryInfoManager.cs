@@ -98,20 +98,20 @@ namespace ZalvaNex.CP.App
         {
             int num = Convert.ToInt32(currentTerm) + count;
             string text = num.ToString();
-            if (GlobalManager.LotteryManager.CurrentLotteryInfo.TermClycle != int.MaxValue)
+            if (this.CurrentLotteryInfo.TermClycle != int.MaxValue)
             {
-                int num2 = Convert.ToInt32(text.Substring(text.Length - GlobalManager.LotteryManager.CurrentLotteryInfo.MinTermStringCount));
-                if (num2 > GlobalManager.LotteryManager.CurrentLotteryInfo.TermClycle)
+                int num2 = Convert.ToInt32(text.Substring(text.Length - this.CurrentLotteryInfo.MinTermStringCount));
+                if (num2 > this.CurrentLotteryInfo.TermClycle)
                 {
                     // Assumes the first six digits form a yyMMdd date in the 2000s.
                     DateTime dateTime = Convert.ToDateTime("20" + text.Substring(0, 2) + "-" + text.Substring(2, 2) + "-" + text.Substring(4, 2));
-                    dateTime = dateTime.AddDays((double)(num2 / GlobalManager.LotteryManager.CurrentLotteryInfo.TermClycle));
+                    dateTime = dateTime.AddDays((double)(num2 / this.CurrentLotteryInfo.TermClycle));
                     text = string.Concat(new object[]
                     {
                         dateTime.Year.ToString().Substring(2, 2),
                         dateTime.Month.ToString("D2"),
                         dateTime.Day.ToString("D2"),
-                        (num2 % GlobalManager.LotteryManager.CurrentLotteryInfo.TermClycle).ToString().PadLeft(GlobalManager.LotteryManager.CurrentLotteryInfo.MinTermStringCount, '0')
+                        (num2 % this.CurrentLotteryInfo.TermClycle).ToString().PadLeft(this.CurrentLotteryInfo.MinTermStringCount, '0')
                     });
                 }
             }

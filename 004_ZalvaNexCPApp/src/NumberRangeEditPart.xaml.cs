@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
@@ -35,14 +37,19 @@ namespace ZalvaNex.CP.App
 
         private void EditButton_Click(object sender, RoutedEventArgs e)
         {
-            // The dialog gets the current Data instance; with Data still null the window receives
-            // null. Owner keeps the modal dialog centered over and above this control's window.
-            NumberSelectWindow window = new NumberSelectWindow(this.Data) 
+            // The dialog offers the values of Data's number group and writes the choice back to
+            // Data.Value (text such as "1-3,5"); a cancelled dialog returns null and changes nothing.
+            List<LotteryNumberInfo> infos = CoreApp.Current.CurrentLotteryInfo.NumberGroups[this.Data.Group].Select(x => CoreApp.Current.CurrentLotteryInfo.NumberInfos[x]).ToList();
+            Dictionary<int, string> numbers = new Dictionary<int, string>();
+            for (int i = infos.Min(x => x.MinValue); i <= infos.Max(x => x.MaxValue); i++)
             {
-                Title = "基本号码范围选择",
-                Owner = Window.GetWindow(this)
-            };
-            window.ShowDialog();
+                numbers.Add(i, i.ToString("D" + CoreApp.Current.CurrentLotteryInfo.NumberStringLen));
+            }
+            string value = NumberSelectWindow.ShowNumberSelectDaliog(numbers, this.Data.Value, null, null, null, "基本号码范围选择", Window.GetWindow(this));
+            if (value != null)
+            {
+                this.Data.Value = value;
+            }
 
         }
     }

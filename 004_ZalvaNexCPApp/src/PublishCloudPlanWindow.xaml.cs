@@ -2,13 +2,10 @@ using System;
 using System.Xml.Linq;
 using System.Windows;
 using ZalvaNex.Controls;
-using ZalvaNex.DataFormatters;
 using System.IO;
 using System.Text;
-using ZalvaNex.MessageInterface;
 using System.Windows.Controls;
 using ZalvaNex.Security;
-using ZalvaNex.CP.App.Core;
 using System.Windows.Threading;
 using System.Net;
 
@@ -56,12 +53,12 @@ namespace ZalvaNex.CP.App
                 System.Net.ServicePointManager.Expect100Continue = false;
                 if (!string.IsNullOrWhiteSpace(qunfaData))
                 {
-                    string shareUrl = CoreClient.Current.GetShareUrl(null);
+                    string shareUrl = CoreApp.Current.CurrentClient.GetShareUrl(null);
 
                     // WebFontColor holds comma-separated decimal R,G,B values. For example,
                     // "255,0,16" becomes "FF0010". A component outside 0–255, or fewer than three
                     // entries, throws here, and that counts as a failed attempt.
-                    string[] color = CoreClient.Current.PlanQunFaFormatManager.WebFontColor.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] color = CoreApp.Current.CurrentClient.PlanQunFaFormatManager.WebFontColor.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     string webColor = Convert.ToByte(color[0]).ToString("X2") +
                         Convert.ToByte(color[1]).ToString("X2") +
                         Convert.ToByte(color[2]).ToString("X2");
@@ -69,15 +66,15 @@ namespace ZalvaNex.CP.App
                     StringBuilder param = new StringBuilder();
                     param.Append("action").Append("=").Append("shareplan")
                         .Append("&").Append("Service").Append("=").Append(CoreApp.Current.ServiceID)
-                        .Append("&").Append("SessionID").Append("=").Append(CoreClient.Current.SessionID)
+                        .Append("&").Append("SessionID").Append("=").Append(CoreApp.Current.CurrentClient.SessionID)
                         .Append("&").Append("Type").Append("=").Append(CoreApp.Current.CurrentLotteryInfo.ID)
-                        .Append("&").Append("FontSize").Append("=").Append(CoreClient.Current.PlanQunFaFormatManager.WebFontSize)
+                        .Append("&").Append("FontSize").Append("=").Append(CoreApp.Current.CurrentClient.PlanQunFaFormatManager.WebFontSize)
                         .Append("&").Append("FontColor").Append("=").Append(webColor)
-                        .Append("&").Append("PlanSafeCode").Append("=").Append(CoreClient.Current.PlanQunFaFormatManager.WebSafeCode);
+                        .Append("&").Append("PlanSafeCode").Append("=").Append(CoreApp.Current.CurrentClient.PlanQunFaFormatManager.WebSafeCode);
                     // The signature is SHA-256 over the exact query string built so far plus
                     // SessionCode. Changing the order, names or values above changes the
                     // signature. Sign is appended afterwards, so it is not part of its own input.
-                    string sign = Cryptography.EncryptSHA256(param.ToString() + CoreClient.Current.SessionCode);
+                    string sign = Cryptography.EncryptSHA256(param.ToString() + CoreApp.Current.CurrentClient.SessionCode);
                     param.Append("&").Append("Sign").Append("=").Append(sign);
 
                     string ret = "";
