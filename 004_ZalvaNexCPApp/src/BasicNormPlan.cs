@@ -53,15 +53,9 @@ namespace ZalvaNex.CP.App
         /// </summary>
         public List<PlanParameter> Parameters { get { return _parameters; } }
 
-        public bool IsCustomPlan
-        {
-            get { return false; }
-        }
+        public bool IsCustomPlan { get { return false; } }
 
-        public bool CanScreenDataDuring
-        {
-            get { return false; }
-        }
+        public bool CanScreenDataDuring { get { return false; } }
 
         public List<int> DataDuring { get; set; }
 

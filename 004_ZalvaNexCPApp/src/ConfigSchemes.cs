@@ -631,15 +631,9 @@ namespace ZalvaNex.CP.App
         List<PlanParameter> _parameters = new List<PlanParameter>();
         public List<PlanParameter> Parameters { get { return _parameters; } }
 
-        public bool IsCustomPlan
-        {
-            get { return false; }
-        }
+        public bool IsCustomPlan { get { return false; } }
 
-        public bool CanScreenDataDuring
-        {
-            get { return false; }
-        }
+        public bool CanScreenDataDuring { get { return false; } }
 
         public List<int> DataDuring { get; set; }
 

@@ -62,15 +62,9 @@ namespace ZalvaNex.CP.App
             }
         }
 
-        public bool IsCustomPlan
-        {
-            get { return false; }
-        }
+        public bool IsCustomPlan { get { return false; } }
 
-        public bool CanScreenDataDuring
-        {
-            get { return false; }
-        }
+        public bool CanScreenDataDuring { get { return false; } }
 
         public List<int> DataDuring { get; set; }
 

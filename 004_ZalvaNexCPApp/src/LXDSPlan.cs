@@ -54,15 +54,9 @@ namespace ZalvaNex.CP.App
             get { return _parameters; }
         }
 
-        public bool IsCustomPlan
-        {
-            get { return false; }
-        }
+        public bool IsCustomPlan { get { return false; } }
 
-        public bool CanScreenDataDuring
-        {
-            get { return false; }
-        }
+        public bool CanScreenDataDuring { get { return false; } }
 
         public List<int> DataDuring { get; set; }
 
