@@ -38,6 +38,11 @@ namespace ZalvaNex.Controls
             // must be a UIElement
             UIElement element = d as UIElement;
             element.InvalidateMeasure();
+            UIElement parent = VisualTreeHelper.GetParent(element) as UIElement;
+            if (parent != null)
+            {
+                parent.InvalidateMeasure();
+            }
         }
 
         public static readonly DependencyProperty TopProperty =
@@ -71,6 +76,11 @@ namespace ZalvaNex.Controls
             // must be a UIElement
             UIElement element = d as UIElement;
             element.InvalidateMeasure();
+            UIElement parent = VisualTreeHelper.GetParent(element) as UIElement;
+            if (parent != null)
+            {
+                parent.InvalidateMeasure();
+            }
         }
 
         public static readonly DependencyProperty DockProperty =
@@ -208,7 +218,7 @@ namespace ZalvaNex.Controls
                     {
                         size.Width = Math.Max(0.0, size.Width - element4.DesiredSize.Width);
                         desiredSize.Width += element4.DesiredSize.Width;
-                        size2.Height = Math.Max(size2.Height, element4.DesiredSize.Height);
+                        size2.Height = Math.Max(size2.Height, desiredSize.Height + element4.DesiredSize.Height);
                     }
                 }
             }
@@ -221,7 +231,7 @@ namespace ZalvaNex.Controls
                     {
                         size.Width = Math.Max(0.0, size.Width - element5.DesiredSize.Width);
                         desiredSize.Width += element5.DesiredSize.Width;
-                        size2.Height = Math.Max(size2.Height, element5.DesiredSize.Height);
+                        size2.Height = Math.Max(size2.Height, desiredSize.Height + element5.DesiredSize.Height);
                     }
                 }
             }
