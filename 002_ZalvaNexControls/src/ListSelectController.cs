@@ -9,7 +9,7 @@ namespace ZalvaNex.Controls
     /// The template declares these state names, and UpdateStates picks among them from ItemCount
     /// and CurrentItem, so names used in code and template must match exactly.
     /// </summary>
-    [TemplateVisualState(Name = "NonoItem", GroupName = "ItemStates")]
+    [TemplateVisualState(Name = "NoneItem", GroupName = "ItemStates")]
     [TemplateVisualState(Name = "OneItem", GroupName = "ItemStates")]
     [TemplateVisualState(Name = "FirstItem", GroupName = "ItemStates")]
     [TemplateVisualState(Name = "LastItem", GroupName = "ItemStates")]
