@@ -25,7 +25,12 @@ namespace ZalvaNex.Controls {
             if(_passwordToText) {
                 return;
             }
-            Password = Text;
+            string value = _password;
+            foreach(TextChange change in e.Changes) {
+                value = value.Remove(change.Offset, change.RemovedLength);
+                value = value.Insert(change.Offset, Text.Substring(change.Offset, change.AddedLength));
+            }
+            Password = value;
         }
         protected override void OnPreviewKeyDown(KeyEventArgs e) {
             // IME composition is blocked, because composed text would bypass the ASCII check in
