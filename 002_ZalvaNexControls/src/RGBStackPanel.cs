@@ -141,8 +141,9 @@ namespace ZalvaNex.Controls
                     height = Math.Max(height, child.DesiredSize.Height);
                 }
             }
-            // Always claims the full available width, and the height of the tallest visible child.
-            return new Size(availableSize.Width, height);
+            // Claims the full available width (or the total child width when unbounded), and the
+            // height of the tallest visible child.
+            return new Size(double.IsInfinity(availableSize.Width) ? extendWidth : availableSize.Width, height);
         }
 
         protected override Size ArrangeOverride(Size finalSize)
