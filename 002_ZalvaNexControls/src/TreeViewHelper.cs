@@ -79,6 +79,7 @@ namespace ZalvaNex.Controls
             }
             // The first pass checks all direct children, so a match at this level wins before any
             // branch is expanded.
+            bool pending = false;
             foreach (object item in parentContainer.Items)
             {
                 TreeViewItem currentContainer = parentContainer.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
@@ -89,7 +90,7 @@ namespace ZalvaNex.Controls
                     bool expanded = currentContainer.IsExpanded;
                     currentContainer.IsExpanded = true;
                     // In this branch the search continues after this method has returned. The
-                    // false result then says nothing about where the item is, and the loop moves
+                    // result then counts the item as possibly found here, and the loop moves
                     // on to later siblings.
                     if (currentContainer.ItemContainerGenerator.Status != GeneratorStatus.ContainersGenerated)
                     {
@@ -104,6 +105,7 @@ namespace ZalvaNex.Controls
                             }
                         };
                         currentContainer.ItemContainerGenerator.StatusChanged += eh;
+                        pending = true;
                     }
                     else if (!ExpandAndSelectItem(currentContainer, itemToSelect))
                     {
@@ -115,7 +117,7 @@ namespace ZalvaNex.Controls
                     }
                 }
             }
-            return false;
+            return pending;
         }
         #endregion
     }
