@@ -117,11 +117,13 @@ namespace ZalvaNex.CP.App
                 this.NumberEditor_MonthPrice.Value = (double)info.MonthPrice;
                 if (!string.IsNullOrWhiteSpace(info.ServiceName))
                 {
-                    // The title box is filled only when the name contains a hyphen, using the text
-                    // after the first one.
-                    int pos = info.ServiceName.IndexOf("-");
-                    if (pos != -1)
-                        this.TextEditor_Title.Text = info.ServiceName.Substring(pos + 1);
+                    // A free plan name carries a "<UserName>-" prefix, which is dropped. Any other
+                    // name is shown as saved.
+                    string prefix = ((UserInfo)CoreClient.Current.UserInfo).UserName + "-";
+                    if (info.ServiceName.StartsWith(prefix, StringComparison.Ordinal))
+                        this.TextEditor_Title.Text = info.ServiceName.Substring(prefix.Length);
+                    else
+                        this.TextEditor_Title.Text = info.ServiceName;
                 }
                 this.TextEditor_Summary.Text = info.Summary;
             }
@@ -152,21 +154,21 @@ namespace ZalvaNex.CP.App
             if (this.CheckBox_ShouFei.IsChecked == true)
             {
                 // A paid plan sends the title as typed along with the entered prices.
-                postData.Append("ServiceName").Append("=").Append(this.TextEditor_Title.Text).Append("&");
+                postData.Append("ServiceName").Append("=").Append(EscapeFormValue(this.TextEditor_Title.Text)).Append("&");
                 postData.Append("DayPrice").Append("=").Append(this.NumberEditor_DayPrice.Value).Append("&");
                 postData.Append("WeekPrice").Append("=").Append(this.NumberEditor_WeekPrice.Value).Append("&");
                 postData.Append("MonthPrice").Append("=").Append(this.NumberEditor_MonthPrice.Value).Append("&");
-                postData.Append("Summary").Append("=").Append(this.TextEditor_Summary.Text);
+                postData.Append("Summary").Append("=").Append(EscapeFormValue(this.TextEditor_Summary.Text));
             }
             else
             {
                 // A free plan is named "<UserName>-<title>" with all three prices sent as 0.
                 // Readers drop everything up to the first hyphen, so only the title is shown.
-                postData.Append("ServiceName").Append("=").Append(((UserInfo)CoreClient.Current.UserInfo).UserName + "-" + this.TextEditor_Title.Text).Append("&");
+                postData.Append("ServiceName").Append("=").Append(EscapeFormValue(((UserInfo)CoreClient.Current.UserInfo).UserName + "-" + this.TextEditor_Title.Text)).Append("&");
                 postData.Append("DayPrice").Append("=").Append(0).Append("&");
                 postData.Append("WeekPrice").Append("=").Append(0).Append("&");
                 postData.Append("MonthPrice").Append("=").Append(0).Append("&");
-                postData.Append("Summary").Append("=").Append(this.TextEditor_Summary.Text);
+                postData.Append("Summary").Append("=").Append(EscapeFormValue(this.TextEditor_Summary.Text));
             }
 
             // The hash input is the query, then the POST body, then the session code. The body
@@ -183,6 +185,13 @@ namespace ZalvaNex.CP.App
             // The request runs on the thread pool. Every UI change after it goes through the
             // Dispatcher.
             ThreadPool.QueueUserWorkItem(UpdateCloudPlanInfo);
+        }
+
+        private static string EscapeFormValue(string value)
+        {
+            if (value == null)
+                return value;
+            return value.Replace("%", "%25").Replace("&", "%26").Replace("=", "%3D").Replace("+", "%2B");
         }
 
         private void UpdateCloudPlanInfo(object state)
