@@ -450,9 +450,9 @@ namespace ZalvaNex.CP.App
         {
             var resultlist = dmsm.ActualValue as List<int>;
             var retExp = new StringBuilder();
-            // The outer 并( wrapper is added only when the result list has more than one value, and
+            // The outer 并( wrapper is added only when more than one clause is emitted, and
             // it is closed under the same condition below, so the brackets stay balanced.
-            if (resultlist.Count > 1)
+            if (Norms.Count + (AllowSameNumber ? 0 : 1) > 1)
             {
                 retExp.Append("并(");
             }
@@ -480,7 +480,7 @@ namespace ZalvaNex.CP.App
             // Drops the trailing comma left by the last appended clause.
             retExp.Remove(retExp.Length - 1, 1);
 
-            if (resultlist.Count > 1)
+            if (Norms.Count + (AllowSameNumber ? 0 : 1) > 1)
             {
                 retExp.Append(")");
             }
