@@ -124,12 +124,13 @@ namespace ZalvaNex.CP.App
 
         private bool DataContains(List<List<byte>> dataSource, List<byte> dataItem)
         {
-            // Linear scan that compares each stored group position by position over that group's
-            // own length and stops at the first full match. Every set operation calls this once
+            // Linear scan that skips stored groups of a different length, compares the rest
+            // position by position and stops at the first full match. Every set operation calls this once
             // per group, so 10000 groups against 10000 groups cost about 100 million group
             // comparisons, which is why the operations run off the UI thread.
             foreach (var item in dataSource)
             {
+                if (item.Count != dataItem.Count) continue;
                 bool flag = true;
                 for (int i = 0; i < item.Count; i++)
                 {
