@@ -185,12 +185,12 @@ namespace ZalvaNex.CP.App
         public XElement ToXml()
         {
             // XAttribute throws on a null value, so none of these properties may be null when
-            // saving; the constructor can leave NumberGroup null.
+            // saving; the constructor can leave NumberGroup null, so it is omitted then.
             XElement xml = new XElement(DUANZUSETTING,
                 new XAttribute("Position", Position),
                 new XAttribute("Value", Value),
                 new XAttribute("HitCount", HitCount),
-                new XAttribute("NumberGroup", NumberGroup),
+                NumberGroup != null ? new XAttribute("NumberGroup", NumberGroup) : null,
                 new XAttribute("ConditionTitle", ConditionTitle),
                 new XAttribute("IsConditionEnabled", IsConditionEnabled.ToString()));
             return xml;
