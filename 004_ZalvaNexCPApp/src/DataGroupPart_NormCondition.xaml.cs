@@ -203,14 +203,15 @@ namespace ZalvaNex.CP.App
 					}
 
 					string id = this.TextEditor_Number.Text;
-					// Accepts the "a-b,c" form written by the getter. A range keeps only its first
-					// two numbers, and a piece that is not an integer makes Convert.ToInt32 throw.
+					// Accepts the "a-b,c" form written by the getter. A range splits at the first
+					// minus after its leading character, and a piece that is not an integer makes
+					// Convert.ToInt32 throw.
 					string[] array = id.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 					foreach (string item in array)
 					{
-						if (item.Contains("-"))
+						if (item.IndexOf('-', 1) > 0)
 						{
-							string[] array2 = item.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+							string[] array2 = SplitRange(item);
 							int n1 = Convert.ToInt32(array2[0]);
 							int n2 = Convert.ToInt32(array2[1]);
 
@@ -354,8 +355,8 @@ namespace ZalvaNex.CP.App
 
 			string[] strValue = this.Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-			List<String> intervalList = strValue.Where(x => x.Contains("-")).ToList(); //查找表达式中包含 “-”的项
-			List<float> singleList = strValue.Where(x => x.Contains("-") == false).Select(x => Convert.ToSingle(x)).ToList();
+			List<String> intervalList = strValue.Where(x => x.IndexOf('-', 1) > 0).ToList(); //查找表达式中首位之后包含 “-”的项
+			List<float> singleList = strValue.Where(x => x.IndexOf('-', 1) < 0).Select(x => Convert.ToSingle(x)).ToList();
 
 			// 或( is needed only when there are two or more terms to join.
 			if (intervalList.Count > 1 ||
@@ -368,7 +369,7 @@ namespace ZalvaNex.CP.App
 			foreach (string item in intervalList)
 			{
 				//例如： 并(大等于(红球0,0),小等于(红球0,9))
-				string[] array = item.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+				string[] array = SplitRange(item);
 				List<float> array2 = array.Select(x => Convert.ToSingle(x)).ToList();
 
 				sb.Append("并(");
@@ -402,6 +403,11 @@ namespace ZalvaNex.CP.App
 			}
 
 			this.Expression = new ConditionExpData(1, sb.ToString());
+		}
+		private static string[] SplitRange(string item)
+		{
+			int index = item.IndexOf('-', 1);
+			return new string[] { item.Substring(0, index), item.Substring(index + 1) };
 		}
 		public override string ToString()
 		{
