@@ -258,19 +258,28 @@ namespace ZalvaNex.CP.App
             foreach (var item in numberList)
             {
                 string[] numbers = item.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+                int number1;
+                int number2;
+                // Entries that are not numbers are skipped.
                 if (numbers.Length > 1)
                 {
-                    var number1 = Convert.ToInt32(numbers[0]);
-                    var number2 = Convert.ToInt32(numbers[1]);
-                    for (int i = number1; i <= number2; i++)
+                    if (int.TryParse(numbers[0], out number1) && int.TryParse(numbers[1], out number2))
                     {
-                        list.Add(i);
+                        for (int i = number1; i <= number2; i++)
+                        {
+                            list.Add(i);
+                        }
                     }
                 }
-                else
+                else if (numbers.Length == 1 && int.TryParse(numbers[0], out number1))
                 {
-                    list.Add(Convert.ToInt32(numbers[0]));
+                    list.Add(number1);
                 }
+            }
+            if (list.Count == 0)
+            {
+                this.Expression = "";
+                return;
             }
 
             Dictionary<string, List<int>> numberGroups = CoreApp.Current.CurrentLotteryInfo.NumberGroups;
