@@ -198,6 +198,12 @@ namespace ZalvaNex.CP.App
             }
             var pl = new List<string>();
             pl = Position.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            // Without a position there is nothing to count the value in.
+            if (pl.Count == 0)
+            {
+                Expression = "";
+                return;
+            }
             StringBuilder exp = new StringBuilder();
             if (HasExtendRule && pl.Count > 1)
             {
@@ -218,8 +224,7 @@ namespace ZalvaNex.CP.App
                 exp.Append(sr).Append(",").Append(Value);
                 exp.Append("),");
             }
-            // Drops the trailing comma after the last inner clause. If Position is empty, nothing
-            // was appended in the loop, so this removes the "(" of the opening 在 instead.
+            // Drops the trailing comma after the last inner clause.
             exp.Remove(exp.Length - 1, 1);
             if (pl.Count > 1)
             {
