@@ -95,6 +95,7 @@ namespace ZalvaNex.CP.App
             if (lotteryRangeCount == lotteryNumberCount)
             {
                 StackPanel_NumberRanges.Visibility = Visibility.Collapsed;
+                _numberRangeItems = new List<NumberRangeItem>();
                 Grid_Norm.Margin = new Thickness(0);
                 GroupTitle_Norm.Visibility = Visibility.Collapsed;
                 SplitContainer_Norm.Margin = new Thickness(0);
