@@ -277,9 +277,9 @@ namespace ZalvaNex.CP.App
                 item = this._normList.FirstOrDefault(x => (x.Header as LotteryDataNorm).Name == normName);
                 if (item == null)//没有找到条件。
                 {
-                    // Loading stops at the first norm name not found for the current play type, so
-                    // no later Basic_Condition elements are added either.
-                    break;
+                    // A norm name not found for the current play type is skipped, and later
+                    // Basic_Condition elements are still added.
+                    continue;
                 }
                 norm = item.Header as LotteryDataNorm;
                 condition = new LotteryDataCondition(norm);//获取组合条件。
