@@ -162,6 +162,8 @@ namespace ZalvaNex.CP.App
                     numberInfos.Add(CoreClient.Current.LotteryManager.CurrentLotteryInfo.NumberInfos[i]);
                 }
             }
+            if (numberInfos.Count == 0)
+                return;
             OutputSettingEditWindow win = new OutputSettingEditWindow(numberInfos.Min(x => x.MinValue), numberInfos.Max(x => x.MaxValue), numberInfos.Count, param);
             win.Owner = Window.GetWindow(this);
             win.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -264,6 +266,8 @@ namespace ZalvaNex.CP.App
                         numberInfos.Add(CoreClient.Current.LotteryManager.CurrentLotteryInfo.NumberInfos[i]);
                     }
                 }
+                if (numberInfos.Count == 0)
+                    continue;
                 // Each condition becomes 在(相加(在(A,v),在(B,v)),hit). With a single position, the
                 // wrapper is dropped: 在(在(A,v),hit).
                 StringBuilder stb = new StringBuilder();
@@ -279,8 +283,7 @@ namespace ZalvaNex.CP.App
                     stb.Append(condition.Value);
                     stb.Append("),");
                 }
-                // Drops the trailing comma left by the loop. With no matching positions, this
-                // removes the opening parenthesis instead.
+                // Drops the trailing comma left by the loop.
                 stb.Remove(stb.Length - 1, 1);
                 if (numberInfos.Count > 1)
                     stb.Append(")");
