@@ -297,7 +297,7 @@ namespace ZalvaNex.CP.App
                         else curConCount = 0;
                     }
                     if (curConCount < 2) listsource = _DMSMResultList;
-                    else listsource = _DMSMResultList.Skip(idx + 2).ToList();
+                    else listsource = _DMSMResultList.Skip(idx + 3).ToList();
                 }
                 else listsource = _DMSMResultList;
             }
@@ -322,7 +322,7 @@ namespace ZalvaNex.CP.App
                         else curConCount = 0;
                     }
                     if (curConCount < 2) listsource = tls;
-                    else listsource = tls.Skip(idx + 2).ToList();
+                    else listsource = tls.Skip(idx + 3).ToList();
                 }
                 else listsource = tls;
             }
@@ -1448,7 +1448,7 @@ namespace ZalvaNex.CP.App
         {
             // Runs a plan over the draw list (oldest first) and returns one DMSMResult per
             // prediction whose start lies in the last planDataCount draws. Returns null when the
-            // plan or its current parameter is missing, or when the list is empty. The last entry
+            // plan or its current parameter is missing, or when the list has fewer than two draws. The last entry
             // is always the still-open prediction for the draw after the newest one.
             if (plan == null) return null;
             if (plan.CurParameterCopy == null) return null;
@@ -1457,10 +1457,10 @@ namespace ZalvaNex.CP.App
             LotteryData startLottery = null;
 
             // With fewer draws than planDataCount, evaluation starts at index 1 so that the first
-            // prediction has a previous draw to work from. This branch assumes at least two draws.
+            // prediction has a previous draw to work from. Fewer than two draws give null.
             if (count < planDataCount)
             {
-                if (count > 0) startLottery = lotteryDataSource[1]; 
+                if (count > 1) startLottery = lotteryDataSource[1]; 
                 else return null;
             }
             else if (plan.CurParameterCopy.LatestStartTerm == 0 || resetDataCounting)
