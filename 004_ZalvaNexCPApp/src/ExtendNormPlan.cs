@@ -268,7 +268,7 @@ namespace ZalvaNex.CP.App
                         {
                             map.TryGetValue(dmsm[j][i], out dsStr);
                         }
-                        if (j == 0)
+                        if (i == 0)
                         {
                             strs[j] = strs[j] + dsStr;
                         }
