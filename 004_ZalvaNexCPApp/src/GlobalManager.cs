@@ -130,9 +130,26 @@ namespace ZalvaNex.CP.App
                 return;
             }
 
-            // The response must be XML with Result and Remark attributes on the root. If either is
-            // missing, this handler throws.
-            XElement response = XElement.Parse(e.Result);
+            // The response must be XML with a Result attribute on the root; otherwise the update
+            // is reported as failed. A missing Remark on a non-1 result makes this handler throw.
+            XElement response = null;
+            try
+            {
+                response = XElement.Parse(e.Result);
+            }
+            catch (System.Xml.XmlException)
+            {
+            }
+
+            if (response == null || response.Attribute("Result") == null)
+            {
+                if (callback != null)
+                {
+                    callback(new ObjectResult() { Result = 0, Remarks = "数据更新失败：网络错误！" });
+                }
+
+                return;
+            }
             if (response.Attribute("Result").Value != "1")
             {
                 if (callback != null)
@@ -263,14 +280,14 @@ namespace ZalvaNex.CP.App
                 if (value == null)
                 {
                     UserSettings = null;
+                    return;
                 }
                 else
                 {
                     UserSettings = new SettingManager(UserFolderPath + (IsServiceValid ? @"\Settings.xml" : @"\Demo_Settings.xml"), true);
                 }
 
-                // This also runs when UserInfo is null, and then it reads from a null
-                // UserSettings.
+                // This runs only when UserInfo is not null.
                 LoadUserSettings();
             }
         }
