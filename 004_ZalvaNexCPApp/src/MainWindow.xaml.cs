@@ -531,11 +531,13 @@ namespace ZalvaNex.CP.App
             {
                 return;
             }
-            // Index 1 is the tab added first in the constructor, which is the shrink-group tab
-            // only when that tab was created. When it was hidden or the level was too low, this
-            // selects a different tab, and _dataGroupPage may still be null inside the queued
-            // call.
-            TabControl_Main.SelectedIndex = 1;
+            // The shrink-group tab exists only when it was created in the constructor. When it was
+            // hidden or the level was too low, there is no page to receive the expression.
+            if (_tabItem_DataGroup == null)
+            {
+                return;
+            }
+            _tabItem_DataGroup.IsSelected = true;
             // Deferred so the selection change above has already created _dataGroupPage before the
             // expression is added.
             this.Dispatcher.BeginInvoke(new Action(() => { _dataGroupPage.AddDataPlanGroupExpression(((object[])e.Param)[0] as IDataPlan, ((object[])e.Param)[1] as DMSMObject, (bool)((object[])e.Param)[2]); }));
