@@ -261,7 +261,16 @@ namespace ZalvaNex.CP.App
             CoreApp.Current.RaiseBeginBusy(this, 0, "请稍候...", null);
             // BeginInvoke runs UpdateTermInfo on a thread-pool thread. The text was read here on
             // the UI thread, because the worker must not touch controls.
-            asyncMethod.BeginInvoke(key, value, null, null);
+            asyncMethod.BeginInvoke(key, value, ar => { try { asyncMethod.EndInvoke(ar); } catch (Exception ex) { ShowAsyncError(ex); } }, null);
+        }
+
+        private void ShowAsyncError(Exception ex)
+        {
+            this.Dispatcher.BeginInvoke(new Action(delegate
+            {
+                CoreApp.Current.RaiseEndBusy(this, 0, null, null);
+                RGBMessageBox.Show(ex.Message, "信息提示", Window.GetWindow(this), RGBMesType.Error);
+            }));
         }
 
         /// <summary>
@@ -401,7 +410,7 @@ namespace ZalvaNex.CP.App
             // hold values.
             if ((ToggleButton_Search.IsChecked).GetValueOrDefault() == false)
             {
-                asyncMethod.BeginInvoke(this.PageController_Result.CurrentPage, null, null, null, null, null);
+                asyncMethod.BeginInvoke(this.PageController_Result.CurrentPage, null, null, null, ar => { try { asyncMethod.EndInvoke(ar); } catch (Exception ex) { ShowAsyncError(ex); } }, null);
             }
             else
             {
@@ -421,7 +430,7 @@ namespace ZalvaNex.CP.App
                     dtEnd = dtEnd.Value.Date.AddDays(1).AddMilliseconds(-1);
                 }
 
-                asyncMethod.BeginInvoke(this.PageController_Result.CurrentPage, this.TextEditor_UserName.Text.Trim(), dtStart, dtEnd, null, null);
+                asyncMethod.BeginInvoke(this.PageController_Result.CurrentPage, this.TextEditor_UserName.Text.Trim(), dtStart, dtEnd, ar => { try { asyncMethod.EndInvoke(ar); } catch (Exception ex) { ShowAsyncError(ex); } }, null);
             }
         }
 
@@ -674,7 +683,7 @@ namespace ZalvaNex.CP.App
 
             Action<List<string>> asyncMethod = new Action<List<string>>(DeleteTermUsers);
             CoreApp.Current.RaiseBeginBusy(this, 0, "请稍候...", null);
-            asyncMethod.BeginInvoke(ids, null, null);
+            asyncMethod.BeginInvoke(ids, ar => { try { asyncMethod.EndInvoke(ar); } catch (Exception ex) { ShowAsyncError(ex); } }, null);
         }
 
         /// <summary>
