@@ -65,11 +65,11 @@ namespace ZalvaNex.CP.App
                 {
                     normUniqueKey = p.Attribute("Norm").Value;
                     norm = CoreClient.Current.NormManager.GetNorm(normUniqueKey);
-                    // Stops at the first indicator that no longer exists, so it and every later
-                    // condition are left out of the editor.
+                    // Skips an indicator that no longer exists, so only its condition is left
+                    // out of the editor.
                     if (norm == null)
                     {
-                        break;
+                        continue;
                     }
                     condition1 = new DataGroupPart_NormCondition(norm, ConditionPresentType.Auto);
                     condition1.LoadXml(p);
