@@ -23,6 +23,7 @@ namespace ZalvaNex.CP.App
         private const string SETTING_NODE_NAME = "PlanISearchWindow";
         private Random _random = new Random();
         private bool _gonoISearch = false;
+        private volatile int _searchVersion = 0;
         private bool? _iSearchSuc = false;
         private List<LotteryData> _dataSource = null;
         private int _planDataCount = 0;
@@ -175,6 +176,7 @@ namespace ZalvaNex.CP.App
             CoreClient.Current.UserLotterySettings.SetAttributeValue(@"CheckBox_CurError", this.CheckBox_CurError.IsChecked.ToString(), SETTING_NODE_NAME);
             CoreClient.Current.UserLotterySettings.SetAttributeValue(@"CheckBox_CurRight", this.CheckBox_CurRight.IsChecked.ToString(), SETTING_NODE_NAME);
 
+            this._gonoISearch = false;
             base.OnClosing(e);
         }
 
@@ -213,6 +215,7 @@ namespace ZalvaNex.CP.App
             }
 
             this._gonoISearch = true;
+            int version = ++this._searchVersion;
             // A null value marks a search in progress. It becomes true only when the requested
             // count is reached, and false when stopped.
             this._iSearchSuc = null;
@@ -284,7 +287,7 @@ namespace ZalvaNex.CP.App
                         // The loop runs until StopSearch clears the flag or enough matches are
                         // found. If nothing ever matches and Stop is never pressed, it does not
                         // end.
-                        while (this._gonoISearch)
+                        while (this._gonoISearch && version == this._searchVersion)
                         {
                             // Each attempt overwrites the plan's own Modulus bytes in place with
                             // random values, so the plan's current parameters change on every
@@ -330,7 +333,7 @@ namespace ZalvaNex.CP.App
                                                         // The stop flag is set before the row is queued, so
                                                         // the match that reaches the limit is still added.
                                                         // The loop then ends after this pass.
-                                                        if (foundCount >= maxPCount)
+                                                        if (foundCount >= maxPCount && version == this._searchVersion)
                                                         {
                                                             this._iSearchSuc = true;
                                                             this._gonoISearch = false;
@@ -347,6 +350,10 @@ namespace ZalvaNex.CP.App
                                                         // values.
                                                         this.Dispatcher.BeginInvoke(new Action(() =>
                                                             {
+                                                                if (version != this._searchVersion)
+                                                                {
+                                                                    return;
+                                                                }
                                                                 PlanStateInfo item = new PlanStateInfo()
                                                                 {
                                                                     Parameter = resultParameter,
