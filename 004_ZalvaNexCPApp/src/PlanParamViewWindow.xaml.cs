@@ -143,7 +143,7 @@ namespace ZalvaNex.CP.App
             lock (this)
             {
                 // With no draw data loaded, nothing starts and the list stays as it was.
-                if (CoreClient.Current.DataManager.DataSource.Count == 0)
+                if (_currentPlan == null || CoreClient.Current.DataManager.DataSource.Count == 0)
                 {//数据未就绪则返
                     return;
                 }
@@ -210,6 +210,11 @@ namespace ZalvaNex.CP.App
                         PlanParameter p = _currentPlan.CurParameterCopy;
                         this.Dispatcher.BeginInvoke(new Action(delegate()
                         {
+                            if (tempKey != _computeKey)
+                            {
+                                return;
+                            }
+
                             PlanStateInfo psi = new PlanStateInfo()
                             {
                                 Parameter = p,
