@@ -174,8 +174,7 @@ namespace ZalvaNex.CP.App
         }
 
         /// <summary>
-        /// The clone's table has the lazy default length, so a longer loaded table would overflow
-        /// it on copy.
+        /// The clone's table has the same length as the source table.
         /// </summary>
         public PlanParameter DeepClone()
         {
@@ -184,6 +183,7 @@ namespace ZalvaNex.CP.App
             planParameter.DMSMCount = this.DMSMCount;
             planParameter.PlanCycle = this.PlanCycle;
             planParameter.LatestStartTerm = this.LatestStartTerm;
+            planParameter._modulus = new byte[this.Modulus.Length];
             for (int i = 0; i < this.Modulus.Length; i++)
             {
                 planParameter.Modulus[i] = this.Modulus[i];
