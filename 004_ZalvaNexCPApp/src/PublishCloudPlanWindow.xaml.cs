@@ -20,7 +20,7 @@ namespace ZalvaNex.CP.App
 
         private void Button_OK_Click(object sender, RoutedEventArgs e)
         {
-            WebSendPlan(TextEditor_PlanData.Text, 3);
+            WebSendPlanAsync(TextEditor_PlanData.Text, 3);
         }
         private void Button_Cancel_Click(object sender, RoutedEventArgs e)
         {
@@ -37,7 +37,8 @@ namespace ZalvaNex.CP.App
             ProgressIndicatorMain.IsIndicating = true;
 
             Action<string, int> action = new Action<string, int>(WebSendPlan);
-            action.BeginInvoke(TextEditor_PlanData.Text, tryCount, null, null);
+            string planData = TextEditor_PlanData.Text;
+            System.Threading.Tasks.Task.Run(() => action(planData, tryCount));
         }
         /// <summary>
         /// Sends the plan text as the POST body, and the signed parameters go in the query string.
@@ -145,6 +146,11 @@ namespace ZalvaNex.CP.App
                     ZalvaNex.DevTools.WriteNote("发布手动云端计划时发生异常：" + ex.Message + "\r\n" + ex.StackTrace,
                     "note.log",
                     CoreApp.Current.ConfigRootPath);
+                    Dispatcher.BeginInvoke(new Action(() =>
+                                    {
+                                        ProgressIndicatorMain.IsIndicating = false;
+                                        RGBMessageBox.Show("发布手动云端计划时发生异常：" + ex.Message);
+                                    }));
                 }
             }
         }
