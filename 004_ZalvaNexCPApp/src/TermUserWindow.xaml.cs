@@ -154,8 +154,8 @@ namespace ZalvaNex.CP.App
 
         /// <summary>
         /// Runs on the UI thread to read the controls, then sends on a thread-pool thread through
-        /// BeginInvoke. Exceptions there are never observed because EndInvoke is never called, so a
-        /// network or parse failure leaves the progress indicator running.
+        /// BeginInvoke. Exceptions there are observed when EndInvoke is called, so a network or
+        /// parse failure stops the progress indicator and is shown as an error.
         /// </summary>
         private void NewTermUserAsync()
         {
@@ -189,7 +189,7 @@ namespace ZalvaNex.CP.App
 
             Action<string, DateTime?, string, string> action = this.NewTermUser;
             this.ProgressIndicatorMain.IsIndicating = true;
-            action.BeginInvoke(userName, expiration, servicePermission, remarks, null, null);
+            action.BeginInvoke(userName, expiration, servicePermission, remarks, ar => this.EndActionInvoke(() => action.EndInvoke(ar)), null);
         }
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace ZalvaNex.CP.App
 
             Action<string, DateTime?, string, string> action = this.EditTermUser;
             this.ProgressIndicatorMain.IsIndicating = true;
-            action.BeginInvoke(this._sinfo.ID, expiration, servicePermission, remarks, null, null);
+            action.BeginInvoke(this._sinfo.ID, expiration, servicePermission, remarks, ar => this.EndActionInvoke(() => action.EndInvoke(ar)), null);
         }
 
         private void EditTermUser(string id, DateTime? expiration, string servicePermission, string remarks)
@@ -402,7 +402,7 @@ namespace ZalvaNex.CP.App
 
             Action<List<string>, string> action = this.EditTermUserPermission;
             this.ProgressIndicatorMain.IsIndicating = true;
-            action.BeginInvoke(ids, servicePermission, null, null);
+            action.BeginInvoke(ids, servicePermission, ar => this.EndActionInvoke(() => action.EndInvoke(ar)), null);
         }
 
         private void EditTermUserPermission(List<string> ids, string servicePermission)
@@ -469,6 +469,22 @@ namespace ZalvaNex.CP.App
         private void Button_Cancel_Click(object sender, RoutedEventArgs e)
         {
             this.DialogResult = false;
+        }
+
+        private void EndActionInvoke(Action endInvoke)
+        {
+            try
+            {
+                endInvoke();
+            }
+            catch (Exception ex)
+            {
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    ProgressIndicatorMain.IsIndicating = false;
+                    RGBMessageBox.Show(ex.Message, "信息提示", Window.GetWindow(this), RGBMesType.Error);
+                }));
+            }
         }
     }
 }
