@@ -212,9 +212,8 @@ namespace ZalvaNex.CP.App
                 _norm = CoreClient.Current.NormManager.GetNorm(_normName);
                 if (_norm == null)
                 {
-                    // Stops at the first unknown norm, so it and every later condition are
-                    // dropped, not just the unknown one.
-                    break;
+                    // Skips only the unknown norm; later conditions are still loaded.
+                    continue;
                 }
                 _conditionPart = new DataGroupPart_NormCondition(_norm, ConditionPresentType.Auto);
                 _conditionPart.LoadXml(_xml);
