@@ -97,19 +97,20 @@ namespace ZalvaNex.CP.App
                 CP.CloudPlanServiceInfo service = new CP.CloudPlanServiceInfo();
                 service.LoadXml(cpEle);
 
-                // Only a positive DayPrice checks CheckBox_ShouFei. Week or month prices alone
-                // leave it unchecked, and nothing here unchecks it.
-                if (service.DayPrice > 0) this.CheckBox_ShouFei.IsChecked = true;
+                // Any positive day, week or month price checks CheckBox_ShouFei, and nothing
+                // here unchecks it.
+                if (service.DayPrice > 0 || service.WeekPrice > 0 || service.MonthPrice > 0) this.CheckBox_ShouFei.IsChecked = true;
                 this.NumberEditor_DayPrice.Value = service.DayPrice;
                 this.NumberEditor_WeekPrice.Value = service.WeekPrice;
                 this.NumberEditor_MonthPrice.Value = service.MonthPrice;
 
                 if (!string.IsNullOrWhiteSpace(service.ServiceName))
                 {
-                    // The title is filled only when ServiceName contains "-". The text after the
-                    // first one is shown, and a name without "-" leaves the title box empty.
-                    int pos = service.ServiceName.IndexOf("-");
-                    if (pos != -1) this.TextEditor_Title.Text = service.ServiceName.Substring(pos + 1);
+                    // A free plan name carries a "<UserName>-" prefix, which is dropped. Any other
+                    // name is shown as saved.
+                    string prefix = ((CP.UserInfo)CoreApp<LotteryApp, LotteryClient, CoreAppExtendProperties>.CurApp.CurClient.UserInfo).UserName + "-";
+                    if (service.ServiceName.StartsWith(prefix, StringComparison.Ordinal)) this.TextEditor_Title.Text = service.ServiceName.Substring(prefix.Length);
+                    else this.TextEditor_Title.Text = service.ServiceName;
                 }
                 this.TextEditor_Summary.Text = service.Summary;
             }
@@ -136,19 +137,19 @@ namespace ZalvaNex.CP.App
             // the "UserName-" prefix that CloudPlanPage strips, and all prices are sent as 0.
             if (this.CheckBox_ShouFei.IsChecked == true)
             {
-                postData.Append("ServiceName").Append("=").Append(this.TextEditor_Title.Text).Append("&")
+                postData.Append("ServiceName").Append("=").Append(EscapeFormValue(this.TextEditor_Title.Text)).Append("&")
                     .Append("DayPrice").Append("=").Append(this.NumberEditor_DayPrice.Value).Append("&")
                     .Append("WeekPrice").Append("=").Append(this.NumberEditor_WeekPrice.Value).Append("&")
                     .Append("MonthPrice").Append("=").Append(this.NumberEditor_MonthPrice.Value).Append("&")
-                    .Append("Summary").Append("=").Append(this.TextEditor_Summary.Text);
+                    .Append("Summary").Append("=").Append(EscapeFormValue(this.TextEditor_Summary.Text));
             }
             else
             {
-                postData.Append("ServiceName").Append("=").Append(((CP.UserInfo)CoreApp<LotteryApp, LotteryClient, CoreAppExtendProperties>.CurApp.CurClient.UserInfo).UserName + "-" + this.TextEditor_Title.Text).Append("&")
+                postData.Append("ServiceName").Append("=").Append(EscapeFormValue(((CP.UserInfo)CoreApp<LotteryApp, LotteryClient, CoreAppExtendProperties>.CurApp.CurClient.UserInfo).UserName + "-" + this.TextEditor_Title.Text)).Append("&")
                     .Append("DayPrice").Append("=").Append(0).Append("&")
                     .Append("WeekPrice").Append("=").Append(0).Append("&")
                     .Append("MonthPrice").Append("=").Append(0).Append("&")
-                    .Append("Summary").Append("=").Append(this.TextEditor_Summary.Text);
+                    .Append("Summary").Append("=").Append(EscapeFormValue(this.TextEditor_Summary.Text));
             }
             
             // The sign covers query, post body and SessionCode joined with no separator, e.g.
@@ -166,6 +167,13 @@ namespace ZalvaNex.CP.App
             // The request runs on a pool thread because GetRequestStream and GetResponse block. UI
             // updates go back through Dispatcher.BeginInvoke.
             ThreadPool.QueueUserWorkItem(new WaitCallback(UpdateCloudPlanInfo));
+        }
+
+        private static string EscapeFormValue(string value)
+        {
+            if (value == null)
+                return value;
+            return value.Replace("%", "%25").Replace("&", "%26").Replace("=", "%3D").Replace("+", "%2B");
         }
 
         private void UpdateCloudPlanInfo(object state)

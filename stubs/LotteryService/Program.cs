@@ -182,9 +182,9 @@ namespace LotteryService {
                     var prices = new[] { 2, 3, 4 }.Select(i => decimal.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture)).ToArray();
                     var p = FindPlan(u.Name, lottery);
                     if (p == null) Plans.Add(p = new CloudPlan { UserName = u.Name, Type = lottery });
-                    p.ServiceName = m.Groups[1].Value;
+                    p.ServiceName = WebUtility.UrlDecode(m.Groups[1].Value);
                     (p.DayPrice, p.WeekPrice, p.MonthPrice) = (prices[0], prices[1], prices[2]);
-                    p.Summary = m.Groups[5].Value;
+                    p.Summary = WebUtility.UrlDecode(m.Groups[5].Value);
                     return Reply(1, "云端计划设置已保存！");
                 }
                 case "initnick": {
