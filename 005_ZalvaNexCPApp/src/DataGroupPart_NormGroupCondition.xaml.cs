@@ -254,9 +254,9 @@ namespace ZalvaNex.CP.App
                 LotteryDataNorm norm = CoreApp<LotteryApp, LotteryClient, CoreAppExtendProperties>.CurApp.CurClient.NormManager.GetNorm(lotteryNormId);
                 if (norm == null)
                 {
-                    // When a norm id is no longer known, loading stops here; the children added so
-                    // far stay and the rest are dropped without notice.
-                    return;
+                    // When a norm id is no longer known, that condition is skipped and loading
+                    // goes on with the rest.
+                    continue;
                 }
                 DataGroupPart_NormCondition conditionControl = new DataGroupPart_NormCondition(norm, ConditionPresentType.Auto);
                 conditionControl.LoadXml(c);
