@@ -133,6 +133,7 @@ namespace ZalvaNex.CP.App
             // Positions are space-separated and empty entries are dropped, so "万  千" gives two
             // positions; an empty Position gives zero positions.
             var positions = this.Position.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            if (positions.Count == 0) { return default(ConditionExpData); }
             StringBuilder sb = new StringBuilder();
 
             // The extra rule only applies with two or more positions: it wraps everything in
@@ -154,8 +155,7 @@ namespace ZalvaNex.CP.App
                 sb.Append(this.Value);
                 sb.Append("),");
             }
-            // Drops the trailing comma of the last 在(...) item. With zero positions this instead
-            // removes the '(' after 在, leaving "在,HitCount)".
+            // Drops the trailing comma of the last 在(...) item; zero positions returned earlier.
             sb.Remove(sb.Length - 1, 1);
             if (positions.Count > 1) { sb.Append(")"); }
 
