@@ -27,7 +27,7 @@ namespace ZalvaNex.CP.App
         {
             this.InitializeComponent();
             this.CurrentPlayType = playType;
-            this._basicModel = basicModel;
+            this._basicModel = basicModel ?? new XElement(BASIC_GROUP);
             Init();
         }
 
