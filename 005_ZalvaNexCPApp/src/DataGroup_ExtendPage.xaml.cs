@@ -53,9 +53,9 @@ namespace ZalvaNex.CP.App
 		{
 			var dic = CoreApp.Current.CurrentLotteryInfo.NumberGroups;
 			SplitMenuItem btn = e.OriginalSource as SplitMenuItem;
-			if (btn == null) return;
+			if (btn == null || btn.Tag == null) return;
 			// Tag is read from the clicked item, which is a submenu entry or the top-level item.
-			// It throws if the top-level item was clicked and InitOutputCondition never set a
+			// Nothing happens if the top-level item was clicked and InitOutputCondition never set a
 			// blank-named group's Tag on it.
 			string group = btn.Tag.ToString();
 			List<LotteryNumberInfo> numberInfos = new List<LotteryNumberInfo>();
@@ -89,7 +89,7 @@ namespace ZalvaNex.CP.App
 		{
 			var dic = CoreApp.Current.CurrentLotteryInfo.NumberGroups;
 			SplitMenuItem btn = e.OriginalSource as SplitMenuItem;
-			if (btn == null) return;
+			if (btn == null || btn.Tag == null) return;
 			string group = btn.Tag.ToString();
 			List<LotteryNumberInfo> numberInfos = new List<LotteryNumberInfo>();
 			foreach (var index in dic[group]) //只选择玩法用到的号码
