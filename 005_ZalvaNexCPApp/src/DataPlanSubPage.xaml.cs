@@ -1535,7 +1535,6 @@ namespace ZalvaNex.CP.App
                 try
                 {
                     _dataPlanConfig = XElement.Load(_dataPlanConfigPath);
-                    File.Delete(_dataPlanConfigPath);
                 }
                 catch
                 {
