@@ -557,6 +557,8 @@ namespace ZalvaNex.CP.App
             }
 
             main_chart.Series.Add(_series);
+            main_chart.TrendLines.Add(new TrendLine() { Orientation = System.Windows.Controls.Orientation.Vertical });
+            main_chart.TrendLines.Add(new TrendLine());
         }
 
         private void LoadData()
@@ -568,6 +570,10 @@ namespace ZalvaNex.CP.App
             }
             else
             {
+                if (_dataTerm == null)
+                {
+                    UpdateSourceData();
+                }
                 // The norm's expression is evaluated over the current source slice and variables,
                 // giving one value per draw in the span.
                 _functionHelper = new NumberFunctionHelper(CoreApp.CurApp.CurClient.NormManager.GetActualExpression(CurrentNorm), _variables, _sourceData);

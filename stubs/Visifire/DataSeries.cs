@@ -118,6 +118,7 @@ namespace Visifire.Charts
 
     public class TrendLine
     {
+        public System.Windows.Controls.Orientation Orientation { get; set; }
         public object Value { get; set; }
     }
 
