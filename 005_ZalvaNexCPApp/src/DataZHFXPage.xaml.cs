@@ -439,7 +439,8 @@ namespace ZalvaNex.CP.App
                         sb.Append(((int)item.Data[n].Value).ToString("D" + CoreApp.Current.CurrentLotteryInfo.NumberStringLen)).Append(" ");
                     }
                     // Drops the trailing space left by the loop.
-                    sb.Remove(sb.Length - 1, 1);
+                    if (sb.Length > 0)
+                        sb.Remove(sb.Length - 1, 1);
                 }
                 else
                 {
