@@ -814,8 +814,8 @@ namespace ZalvaNex.CP.App
                         for (int k = (i + 1); k < groups.Count; k++)
                         {
                             // After group i advances, each later group is rebuilt strictly
-                            // increasing, starting at the slot after group i.
-                            this.GoNextData_3b(dataMap, data, groups[k], groups[i].MaxValue + 1);
+                            // increasing, starting at its own first slot.
+                            this.GoNextData_3b(dataMap, data, groups[k], groups[k].MinValue);
                         }
                         return true;
                     }
@@ -846,7 +846,10 @@ namespace ZalvaNex.CP.App
                     {
                         // Once a slot inside the group steps up, the slots after it are raised to
                         // stay strictly increasing.
-                        return GoNextData_3b(dataMap, data, groupInfo, index + 1);
+                        if (GoNextData_3b(dataMap, data, groupInfo, index + 1))
+                        {
+                            return true;
+                        }
                     }
                 }
 
@@ -877,6 +880,11 @@ namespace ZalvaNex.CP.App
             // within a group. For example, 3,3 becomes 3,4.
             if (data[index] <= data[index - 1])
             {
+                if (data[index - 1] >= dataMap[index].MaxValue)
+                {
+                    data[index] = dataMap[index].MinValue;
+                    return false;
+                }
                 data[index] = (byte)(data[index - 1] + 1);
                 if (index == groupInfo.MaxValue)
                 {
@@ -884,7 +892,12 @@ namespace ZalvaNex.CP.App
                 }
                 else
                 {
-                    return GoNextData_3b(dataMap, data, groupInfo, index + 1);
+                    if (GoNextData_3b(dataMap, data, groupInfo, index + 1))
+                    {
+                        return true;
+                    }
+                    data[index] = dataMap[index].MinValue;
+                    return false;
                 }
             }
             else
