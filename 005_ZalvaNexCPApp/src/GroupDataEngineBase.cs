@@ -80,7 +80,26 @@ namespace ZalvaNex.CP.App
                     }
                 }
             );
+            EndOnError(threadWorker, callBack);
             threadWorker.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// A worker that throws still ends its run: the caller gets an empty result, and the error
+        /// goes on to the thread that started the run.
+        /// </summary>
+        private static void EndOnError(BackgroundWorker threadWorker, Action<List<List<byte>>, bool> callBack)
+        {
+            threadWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
+                delegate(object sender, RunWorkerCompletedEventArgs e)
+                {
+                    if (e.Error != null)
+                    {
+                        callBack.Invoke(new List<List<byte>>(), false);
+                        throw e.Error;
+                    }
+                }
+            );
         }
 
         /// <summary>
@@ -219,6 +238,7 @@ namespace ZalvaNex.CP.App
                     }
                 }
             );
+            EndOnError(threadWorker, callBack);
             threadWorker.RunWorkerAsync();
         }
 
@@ -275,6 +295,7 @@ namespace ZalvaNex.CP.App
                     }
                 }
             );
+            EndOnError(threadWorker, callBack);
             threadWorker.RunWorkerAsync();
         }
 
@@ -331,6 +352,7 @@ namespace ZalvaNex.CP.App
                     }
                 }
             );
+            EndOnError(threadWorker, callBack);
             threadWorker.RunWorkerAsync();
         }
 
@@ -387,6 +409,7 @@ namespace ZalvaNex.CP.App
                     }
                 }
             );
+            EndOnError(threadWorker, callBack);
             threadWorker.RunWorkerAsync();
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 using ZalvaNex.CP.App;
@@ -23,13 +24,13 @@ namespace ZalvaNex.Tests.Group
         /// <summary>
         /// Runs one group as GroupDataComponent.BeginGroup does; null when no callback comes.
         /// </summary>
-        private List<string> Group(string expression, bool isRunning = true, List<List<byte>> basicData = null)
+        private List<string> Group(string expression, bool isRunning = true, List<List<byte>> basicData = null, LotteryPlayType playType = null)
         {
             DataVariable[] variables = _manager.NewBasicNormVariables();
             foreach (var v in variables) v.Data = new DataVector();
             NumberFunction function = NumberFunction.CreateFunction(expression, variables, _manager.GetAllNormMetaData(), null);
             var done = new TaskCompletionSource<List<List<byte>>>();
-            AppLinker.Current.GetGroupDataEngine().ExecGroup(function, variables, HouSan, new BasicDataObject<bool> { Data = isRunning }, (r, more) => done.SetResult(r), basicData);
+            AppLinker.Current.GetGroupDataEngine().ExecGroup(function, variables, playType ?? HouSan, new BasicDataObject<bool> { Data = isRunning }, (r, more) => done.SetResult(r), basicData);
             if (!done.Task.Wait(isRunning ? 30000 : 500)) return null;
             return done.Task.Result.Select(x => string.Concat(x)).ToList();
         }
@@ -73,6 +74,28 @@ namespace ZalvaNex.Tests.Group
 
             Assert.Null(Group("在(后三和值,3)", false, daDi));
             Assert.Null(Group("在(后三和值,3)", false));
+        }
+
+        /// <summary>Stands in for the UI thread that started the run; it keeps what a completion throws.</summary>
+        private sealed class ReportingContext : SynchronizationContext
+        {
+            public readonly TaskCompletionSource<Exception> Error = new TaskCompletionSource<Exception>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                ThreadPool.QueueUserWorkItem(_ => { try { d(state); } catch (Exception ex) { Error.TrySetResult(ex); } });
+            }
+        }
+
+        [Fact]
+        public void AFailingRunStillCallsBackAndReportsTheError()
+        {
+            var context = new ReportingContext();
+            SynchronizationContext old = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            try { Assert.Empty(Group("大等于(万位,0)", playType: new LotteryPlayType("空", new int[0]))); }
+            finally { SynchronizationContext.SetSynchronizationContext(old); }
+            Assert.True(context.Error.Task.Wait(5000));
         }
     }
 }
