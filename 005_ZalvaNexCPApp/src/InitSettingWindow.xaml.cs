@@ -116,26 +116,39 @@ namespace ZalvaNex.CP.App
             // ContentLength is the byte count, not the character count.
             byte[] byteArray = CoreApp.Current.ServiceEncoding.GetBytes(_updatePostData);
 
-            HttpWebRequest httpWebRequest = WebRequest.Create(_updateUrl) as HttpWebRequest;
-            httpWebRequest.Method = "post";
-            httpWebRequest.ProtocolVersion = HttpVersion.Version10;
-            httpWebRequest.ContentType = "application/x-www-form-urlencoded";
-            httpWebRequest.ContentLength = byteArray.Length;
-            using (Stream stream = httpWebRequest.GetRequestStream())
+            XElement uploadRetXml;
+            try
             {
-                stream.Write(byteArray, 0, byteArray.Length);
-            }
-
-            using (WebResponse wr = httpWebRequest.GetResponse())
-            {
-                //在这里对接收到的页面内容进行处理
-                using (StreamReader sr = new StreamReader(wr.GetResponseStream(), CoreApp.Current.ServiceEncoding))
+                HttpWebRequest httpWebRequest = WebRequest.Create(_updateUrl) as HttpWebRequest;
+                httpWebRequest.Method = "post";
+                httpWebRequest.ProtocolVersion = HttpVersion.Version10;
+                httpWebRequest.ContentType = "application/x-www-form-urlencoded";
+                httpWebRequest.ContentLength = byteArray.Length;
+                using (Stream stream = httpWebRequest.GetRequestStream())
                 {
-                    retString = sr.ReadToEnd();
+                    stream.Write(byteArray, 0, byteArray.Length);
                 }
-            }
 
-            XElement uploadRetXml = XElement.Parse(retString);
+                using (WebResponse wr = httpWebRequest.GetResponse())
+                {
+                    //在这里对接收到的页面内容进行处理
+                    using (StreamReader sr = new StreamReader(wr.GetResponseStream(), CoreApp.Current.ServiceEncoding))
+                    {
+                        retString = sr.ReadToEnd();
+                    }
+                }
+
+                uploadRetXml = XElement.Parse(retString);
+            }
+            catch (Exception ex)
+            {
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    ProgressIndicatorMain.IsIndicating = false;
+                    RGBMessageBox.Show(ex.Message, "错误提示", this, RGBMesType.Information);
+                }));
+                return;
+            }
             // A Result attribute other than "1" is a failure; Remark carries the server's message.
             if (uploadRetXml.Attribute("Result").Value != "1")
             {
