@@ -68,15 +68,16 @@ namespace ZalvaNex.CP.App
                     string normCode = element.Attribute("Norm").Value;
 
                     LotteryDataNorm norm = CoreApp.CurApp.CurClient.NormManager.GetNorm(normCode);
-                    // Stops at the first unknown indicator code, so that one and all following
-                    // conditions are not loaded into the editor.
+                    // Skips any unknown indicator code, so only that condition is not loaded into
+                    // the editor.
                     if(norm == null)
                     {
-                        break;
+                        continue;
                     }
-                    // Conditions loaded here get no OnAskDelete handler, unlike those added by
+                    // Conditions loaded here get the same OnAskDelete handler as those added by
                     // clicking the tree.
                     DataGroupPart_NormCondition normCondition = new DataGroupPart_NormCondition(norm,ConditionPresentType.Auto);
+                    normCondition.OnAskDelete += new EventHandler(condition_OnAskDelete);
                     normCondition.LoadXml(element);
                     normCondition.UpdateUIState(2);
                     this.WrapPanel_Condition.Children.Add(normCondition);
