@@ -41,10 +41,10 @@ namespace ZalvaNex.CP.App
             }
             else
             {
-                // With no existing condition, hit count 0 is preselected so the dialog opens with
+                // With no existing condition, hit count 1 is preselected so the dialog opens with
                 // one hit count already chosen.
                 this.Condition = new LotteryDataOutputSetting("");
-                (HitCountPanel.Children[0] as ToggleButton).IsChecked = true;
+                (HitCountPanel.Children[Math.Min(1, HitCountPanel.Children.Count - 1)] as ToggleButton).IsChecked = true;
             }
         }
 

@@ -118,7 +118,7 @@ namespace ZalvaNex.CP.App
                         btn.IsChecked = true;
                     }
                 }
-                (HitCountPanel.Children[0] as ToggleButton).IsChecked = true; //命中一个
+                (HitCountPanel.Children[Math.Min(1, HitCountPanel.Children.Count - 1)] as ToggleButton).IsChecked = true; //命中一个
             }
             // Set only after the saved state is applied, so the position Checked/Unchecked
             // handlers skip the per-button refresh during loading and one refresh runs below.
