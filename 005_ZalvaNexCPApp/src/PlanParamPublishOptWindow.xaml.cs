@@ -151,6 +151,16 @@ namespace ZalvaNex.CP.App
                     }
                 }));
             };
+            bw.RunWorkerCompleted += (s, ex) =>
+            {
+                if (ex.Error == null) return;
+                if (computeKey == _computeKey)
+                {
+                    _computeKey = null;
+                    UpdateUI();
+                }
+                RGBMessageBox.Show(ex.Error.Message, "信息提示", null);
+            };
             bw.RunWorkerAsync();
         }
 
