@@ -175,11 +175,11 @@ namespace ZalvaNex.CP.App
                 }
                 else if (CoreApp.Current.CurrentLotteryInfo.NumberGroups.Count == 2)
                 {
-                    // The compact space-separated form is used only when all three separators are
-                    // empty and numbers are one character wide.
+                    // The compact form, one group per space or line, is used only when all three
+                    // separators are empty and numbers are one character wide.
                     if (CoreApp.CurApp.CurClient.ZHSplit == "" && CoreApp.CurApp.CurClient.ZFHSplit == "" && CoreApp.CurApp.CurClient.FHSplit == "" && len == 1)
                     {
-                        foreach (var line in data.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                        foreach (var line in data.Split(new char[] { ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
                         {
                             item = new List<byte>(count);
 
@@ -204,8 +204,20 @@ namespace ZalvaNex.CP.App
 
                             // Every separator is stripped first, so the line is read as
                             // fixed-width digits regardless of where the group boundary falls.
-                            string str = line.Replace(CoreApp.CurApp.CurClient.ZHSplit, "").Replace(CoreApp.CurApp.CurClient.ZFHSplit, "")
-                                .Replace(CoreApp.CurApp.CurClient.FHSplit, "").Replace(" ", "").Replace(",", "").Replace("-", "").Replace("|", "").Replace("+", "").Replace(":", "");
+                            string str = line;
+                            if (!String.IsNullOrEmpty(CoreApp.CurApp.CurClient.ZHSplit))
+                            {
+                                str = str.Replace(CoreApp.CurApp.CurClient.ZHSplit, "");
+                            }
+                            if (!String.IsNullOrEmpty(CoreApp.CurApp.CurClient.ZFHSplit))
+                            {
+                                str = str.Replace(CoreApp.CurApp.CurClient.ZFHSplit, "");
+                            }
+                            if (!String.IsNullOrEmpty(CoreApp.CurApp.CurClient.FHSplit))
+                            {
+                                str = str.Replace(CoreApp.CurApp.CurClient.FHSplit, "");
+                            }
+                            str = str.Replace(" ", "").Replace(",", "").Replace("-", "").Replace("|", "").Replace("+", "").Replace(":", "");
 
                             for (int i = 0; i < str.Length; i += len)
                             {
@@ -481,7 +493,8 @@ namespace ZalvaNex.CP.App
                     // exception leaves it false and returns Result -1.
                     NumberFunction function = NumberFunction.CreateFunction(groupExpression, variables, CoreApp.CurApp.CurClient.NormManager.GetAllNormMetaData(), null);
 
-                    _isRunning.Data = true;
+                    // Each run gets a flag of its own, so a completion of an earlier run is ignored.
+                    _isRunning = new BasicDataObject<bool>() { Data = true };
 
                     if (BeginExecGroup != null)
                     {
@@ -500,11 +513,11 @@ namespace ZalvaNex.CP.App
                     {
                         // Completion arrives through OnExecGroupCompleted, possibly on another
                         // thread.
-                        _groupDataEngine.ExecGroup(function, variables, this.CurrentPlayType, _isRunning, new Action<List<List<byte>>, bool>(OnExecGroupCompleted));
+                        _groupDataEngine.ExecGroup(function, variables, this.CurrentPlayType, _isRunning, NewRunCallback());
                     }
                     else
                     {
-                        _groupDataEngine.ExecGroup(function, variables, this.CurrentPlayType, _isRunning, new Action<List<List<byte>>, bool>(OnExecGroupCompleted), basicData);
+                        _groupDataEngine.ExecGroup(function, variables, this.CurrentPlayType, _isRunning, NewRunCallback(), basicData);
                     }
 
                 }
@@ -547,7 +560,7 @@ namespace ZalvaNex.CP.App
 
                     NumberFunction function = NumberFunction.CreateFunction(groupExpression, variables, CoreApp.CurApp.CurClient.NormManager.GetAllNormMetaData(), null);
 
-                    _isRunning.Data = true;
+                    _isRunning = new BasicDataObject<bool>() { Data = true };
 
                     if (BeginExecGroup != null)
                     {
@@ -563,11 +576,11 @@ namespace ZalvaNex.CP.App
 
                     if (basicData == null)
                     {
-                        _groupDataEngine2.ExecGroup(function, variables, this.CurrentPlayType, _isRunning, new Action<List<List<byte>>, bool>(OnExecGroupCompleted));
+                        _groupDataEngine2.ExecGroup(function, variables, this.CurrentPlayType, _isRunning, NewRunCallback());
                     }
                     else
                     {
-                        _groupDataEngine2.ExecGroup(function, variables, this.CurrentPlayType, _isRunning, new Action<List<List<byte>>, bool>(OnExecGroupCompleted), basicData);
+                        _groupDataEngine2.ExecGroup(function, variables, this.CurrentPlayType, _isRunning, NewRunCallback(), basicData);
                     }
 
                 }
@@ -628,13 +641,15 @@ namespace ZalvaNex.CP.App
                         }
                     }
 
-                    _groupNumbers.Clear();
-                    // The list is replaced inside the lock on the worker thread. The UI reads it
-                    // later through the dispatcher.
-                    _groupNumbers = groupData;
-
+                    // The list is replaced on the UI thread through the dispatcher, and only if no
+                    // newer result has replaced the converted list meanwhile.
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
+                        if (ReferenceEquals(_groupNumbers, newList))
+                        {
+                            _groupNumbers = groupData;
+                        }
+
                         if (hasMore == true)
                         {
                             RGBMessageBox.Show("组号数据已超过100000条，软件只显示100000条组号数据！", "信息提示", Window.GetWindow(this), RGBMesType.Exclamation);
@@ -708,11 +723,13 @@ namespace ZalvaNex.CP.App
                         groupData.AddRange(data);
                     }
 
-                    _groupNumbers.Clear();
-                    _groupNumbers = groupData;
-
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
+                        if (ReferenceEquals(_groupNumbers, newList))
+                        {
+                            _groupNumbers = groupData;
+                        }
+
                         if (hasMore == true)
                         {
                             RGBMessageBox.Show("组号数据已超过100000条，软件只显示100000条组号数据！", "信息提示", Window.GetWindow(this), RGBMesType.Exclamation);
@@ -894,6 +911,21 @@ namespace ZalvaNex.CP.App
             {
                 sw.Write(data);
             }
+        }
+
+        /// <summary>
+        /// Creates a completion callback bound to the current run's flag.
+        /// </summary>
+        private Action<List<List<byte>>, bool> NewRunCallback()
+        {
+            BasicDataObject<bool> runFlag = _isRunning;
+            return (groupData, hasMore) =>
+            {
+                if (ReferenceEquals(runFlag, _isRunning))
+                {
+                    OnExecGroupCompleted(groupData, hasMore);
+                }
+            };
         }
 
         /// <summary>
