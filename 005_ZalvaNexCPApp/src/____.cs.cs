@@ -24,6 +24,7 @@ namespace ZalvaNex.CP.App
         private const string SETTING_NODE_NAME = "PlanISearchWindow";
         private Nullable<bool> _iSearchSuc = false;
         private bool _gonoISearch;
+        private int _searchGeneration;
         private List<LotteryData> _dataSource;
         private int _planDataCount;
         private ObservableCollection<PlanStateInfo> _planStateInfoList = new ObservableCollection<PlanStateInfo>();
@@ -108,6 +109,7 @@ namespace ZalvaNex.CP.App
             {
                 return;
             }
+            _gonoISearch = false;
             // Values are stored as editor text and read back as double in the constructor.
             CoreApp.CurApp.CurClient.UserLotterySettings.SetAttributeValue("PSearchCount", NumberEditor_PSearchCount.Text, SETTING_NODE_NAME);
             CoreApp.CurApp.CurClient.UserLotterySettings.SetAttributeValue("Correction", NumberEditor_Correction.Text, SETTING_NODE_NAME);
@@ -164,6 +166,7 @@ namespace ZalvaNex.CP.App
                 return;
             }
             _gonoISearch = true;
+            int generation = ++_searchGeneration;
             // null means running, true means the target count was reached, and false means stopped
             // by the user or never run.
             _iSearchSuc = null;
@@ -231,7 +234,7 @@ namespace ZalvaNex.CP.App
                     int pCount = 0;
                     // The loop exits only through _gonoISearch, either when the target is reached
                     // or from StopSearch.
-                    while (_gonoISearch)
+                    while (_gonoISearch && generation == _searchGeneration)
                     {
                         // Each pass draws a new random modulus set on the same object.
                         p.ResetModulus();
@@ -286,7 +289,7 @@ namespace ZalvaNex.CP.App
                                                     // matches is found. Only this path sets _iSearchSuc
                                                     // to true, which is what lets Button_Ok become
                                                     // enabled.
-                                                    if (pCount >= maxPCount)
+                                                    if (pCount >= maxPCount && generation == _searchGeneration)
                                                     {
                                                         _iSearchSuc = true;
                                                         _gonoISearch = false;
@@ -300,6 +303,10 @@ namespace ZalvaNex.CP.App
                                                     // thread.
                                                     Dispatcher.BeginInvoke(new Action(delegate
                                                     {
+                                                        if (generation != _searchGeneration)
+                                                        {
+                                                            return;
+                                                        }
                                                         PlanStateInfo pst = new PlanStateInfo
                                                         {
                                                             Parameter = p2,
