@@ -801,6 +801,8 @@ namespace ZalvaNex.CP.App
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 InitChartComponent();
+                ShowLatestLotteryNumber();
+                UpdateSourceData();
                 LoadNormConfig();
             }));
         }
