@@ -608,7 +608,20 @@ namespace ZalvaNex.CP.App
             //程序只会检查它需要的信息，所以兼容性是比较好的。
             //同时，登录信号中包括了计划的名称，使用这个计划名称就可以和服务器的计划名称保持一致了，
             //因为登录的时候就是用的服务器的计划名称。
-            XElement el = XElement.Parse(e.Result);
+            XElement el = null;
+            try
+            {
+                el = XElement.Parse(e.Result);
+            }
+            catch (System.Xml.XmlException)
+            {
+            }
+            if (el == null || el.Attribute("Result") == null)
+            {
+                if (callback != null)
+                    callback(new ObjectResult() { Result = 0, Remarks = "数据更新失败：服务器响应无效！" });
+                return;
+            }
             // Any Result other than "1" is reported to both the callback and ServiceError. A
             // Result of "-3" also forces a logoff through OnServiceError.
             if (el.Attribute("Result").Value != "1")
@@ -620,10 +633,11 @@ namespace ZalvaNex.CP.App
             }
 
             XElement elData = el.Element("Data");
-            if (elData != null)
+            var dataManager = this.DataManager;
+            if (elData != null && dataManager != null)
             {
                 //获取所有要更新的期号
-                var newTerms = elData.Elements().Where(x => Convert.ToInt32(x.Attribute("ID").Value) > DataManager.LatestDataTerm)
+                var newTerms = elData.Elements().Where(x => Convert.ToInt32(x.Attribute("ID").Value) > dataManager.LatestDataTerm)
                     .OrderBy(y => Convert.ToInt32(y.Attribute("ID").Value)).ToList();
                 if (newTerms.Count > 0)
                 {
@@ -641,10 +655,10 @@ namespace ZalvaNex.CP.App
                         sb.Append("\r\n");
                     }
 
-                    DataManager.ImportData(sb.ToString(), new string[] { "\t" }, new string[] { ",", "|", " " }, true);
+                    dataManager.ImportData(sb.ToString(), new string[] { "\t" }, new string[] { ",", "|", " " }, true);
                     // Data is saved and the new-number sound played only when at least one new
                     // term arrived. An empty Data element causes no write.
-                    DataManager.SaveData();
+                    dataManager.SaveData();
                     CoreApp.Current.PlayNewNumbersSound();
                 }
             }
@@ -656,6 +670,8 @@ namespace ZalvaNex.CP.App
                 // above is imported on the download-completion thread.
                 CoreApp.Current.Invoke(new Action(() =>
                 {
+                    if (CoreApp.Current.CurrentClient != this)
+                        return;
                     CloudPlanManager.UpdateCloudPlan(planDataXml);
                 }));
             }
@@ -665,6 +681,8 @@ namespace ZalvaNex.CP.App
             {
                 CoreApp.Current.Invoke(new Action(() =>
                 {
+                    if (CoreApp.Current.CurrentClient != this)
+                        return;
                     TermPlanManager.UpdateTermPlan(termPlanDataXml);
                 }));
             }

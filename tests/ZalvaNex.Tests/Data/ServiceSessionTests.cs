@@ -150,5 +150,64 @@ namespace ZalvaNex.Tests.Data
 
             Assert.ThrowsAny<IOException>(() => AppFixture.Instance.App.Logoff());
         }
+
+        private static (ObjectResult Result, Exception Error) Wait(LotteryClient client, Action afterCall = null)
+        {
+            var context = new ForegroundContext();
+            ObjectResult result = null;
+            var old = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+            try { client.UpdateData(r => result = r); }
+            finally { System.Threading.SynchronizationContext.SetSynchronizationContext(old); }
+            if (afterCall != null) afterCall();
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => result != null || context.Errors.Count > 0, TimeSpan.FromSeconds(30)));
+            lock (context.Errors) return (result, context.Errors.Count == 0 ? null : context.Errors[0]);
+        }
+
+        [Fact]
+        public void Clock2ReplyWithoutResultIsReportedToTheCaller()
+        {
+            LotteryApp app = AppFixture.Instance.App;
+            using (var service = new StandInService(Lines(0, 1), ""))
+            {
+                var client = new LotteryClient(3600) { ServiceState = -1, SessionID = "s", SessionCode = "c", UserInfo = new UserExtendInfo { UserName = "portal" } };
+                LogIn(client);
+                // The query lands in the fragment, so the service answers with its placeholder page.
+                app.ActualServiceUrl = service.BaseUrl + "/portal#";
+                var reply = Wait(client);
+                Assert.Null(reply.Error);
+                Assert.Equal((0, "数据更新失败：服务器响应无效！"), (reply.Result.Result, reply.Result.Remarks));
+                Assert.Empty(client.DataManager.DataSource);
+                Assert.ThrowsAny<IOException>(() => app.Logoff());
+            }
+        }
+
+        [Fact]
+        public void Clock2ReplyAfterLogoffIsDropped()
+        {
+            LotteryApp app = AppFixture.Instance.App;
+            using (var service = new StandInService(Lines(0, 2), "late\tsecret\n"))
+            {
+                var web = new WebClient { Encoding = app.ServiceEncoding };
+                app.ActualServiceUrl = service.BaseUrl + "/svc";
+                string pwd = Cryptography.EncryptSHA256("secret");
+                XElement pre = XElement.Parse(web.DownloadString(app.ActualServiceUrl + "?Action=PreLogin6&Service=" + app.ServiceID + "&UserName=late&Ver=" + app.AppVersion
+                    + "&SafeSign=" + Cryptography.EncryptSHA256(app.ServiceID + "late" + pwd)));
+                var client = new LotteryClient(3600)
+                {
+                    ServiceState = -1,
+                    SessionID = pre.Element("Data").Attribute("SessionID").Value,
+                    SessionCode = Cryptography.EncryptSHA256(pre.Element("Data").Attribute("SessionCode").Value + pwd),
+                    UserInfo = new UserExtendInfo { UserName = "late" },
+                };
+                web.DownloadString(app.ActualServiceUrl + "?Action=Login&Service=" + app.ServiceID + "&SessionID=" + client.SessionID
+                    + "&SafeSign=" + Cryptography.EncryptSHA256(app.ServiceID + client.SessionID + client.SessionCode));
+                LogIn(client);
+                // Logged off while the request is on its way: the reply finds the client released.
+                var reply = Wait(client, () => Assert.ThrowsAny<IOException>(() => app.Logoff()));
+                Assert.Null(reply.Error);
+                Assert.Null(client.DataManager);
+            }
+        }
     }
 }
