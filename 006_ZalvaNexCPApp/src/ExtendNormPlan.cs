@@ -111,8 +111,8 @@ namespace ZalvaNex.CP.App
                 Description = att.Value;
 
             att = config.Attribute("DefaultDSCount");
-            // Uses MaxDMSMCount as already set, which at this point is still its value from before
-            // this load, since MaxDMSMCount is read further down.
+            // When the attribute is absent this default is provisional; it is computed again below
+            // once MaxDMSMCount has been read.
             DefaultDSCount = att != null ? Convert.ToInt32(att.Value) : Math.Min(10, (MaxDMSMCount + 1) / 3 + 1);
 
             att = config.Attribute("DefaultCycle");
@@ -163,6 +163,9 @@ namespace ZalvaNex.CP.App
 
                 MaxDMSMCount = number - 1;
             }
+
+            if (config.Attribute("DefaultDSCount") == null)
+                DefaultDSCount = Math.Min(10, (MaxDMSMCount + 1) / 3 + 1);
         }
 
         public override string ToString()
