@@ -195,8 +195,8 @@ namespace ZalvaNex.CP.App
 
             tempAttri = config.Attribute("DefaultDSCount");
             // Derived default when the attribute is absent, capped at 10; for example MaxDMSMCount
-            // 26 gives (27 / 3) + 1 = 10. MaxDMSMCount is only read further down, so unless an
-            // earlier load set it, this still sees 0 and yields 1.
+            // 26 gives (27 / 3) + 1 = 10. MaxDMSMCount is only read further down, so the derived
+            // value is set again once it is known.
             this.DefaultDSCount = tempAttri == null ? Math.Min(10, (this.MaxDMSMCount + 1) / 3 + 1) : Convert.ToInt32(tempAttri.Value);
 
             tempAttri = config.Attribute("DefaultCycle");
@@ -248,6 +248,10 @@ namespace ZalvaNex.CP.App
                     }
                     this.MaxDMSMCount = tempZuhe - 1;
                 }
+            }
+            if (config.Attribute("DefaultDSCount") == null)
+            {
+                this.DefaultDSCount = Math.Min(10, (this.MaxDMSMCount + 1) / 3 + 1);
             }
         }
 

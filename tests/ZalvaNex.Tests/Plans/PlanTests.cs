@@ -171,6 +171,16 @@ namespace ZalvaNex.Tests.Plans
         }
 
         [Fact]
+        public void TuplePlansDeriveTheirDefaultCountFromTheirSize()
+        {
+            LotteryNormManager manager = AppFixture.Instance.NewNormManager();
+            // 十位 x 个位: 100 tuples, at most 99 picked; the default is min(10, 100 / 3 + 1) = 10.
+            Assert.Equal(99, Plan(manager, "后二直选").MaxDMSMCount);
+            Assert.Equal(10, Plan(manager, "后二直选").DefaultDSCount);
+            Assert.Equal(10, Plan(manager, "后二回追").DefaultDSCount);
+        }
+
+        [Fact]
         public void PlanParameterResetCloneAndXmlRules()
         {
             var p = new PlanParameter(12) { Name = "公式1", DMSMCount = 4, PlanCycle = 2, LatestStartTerm = 5 };
