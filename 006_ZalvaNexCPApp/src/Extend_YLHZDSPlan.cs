@@ -323,12 +323,12 @@ namespace ZalvaNex.CP.App {
                 foreach (int v in numberList) {
                     float v2 = v;
                     string item = v2.ToString();
-                    // TryGetValue sets item to null on a miss, so the PadLeft fallback relies on
-                    // this out value. Keys are floats because Map is keyed by float.
+                    // TryGetValue sets item to null on a miss, so the PadLeft fallback formats
+                    // the number itself. Keys are floats because Map is keyed by float.
                     if (map.TryGetValue(v2, out item)) {
                         list.Add(item);
                     } else {
-                        list.Add(item.PadLeft(r_numLen, '0'));
+                        list.Add(v2.ToString().PadLeft(r_numLen, '0'));
                     }
                 }
                 result.PresentString = list.ToSplitString(" ");

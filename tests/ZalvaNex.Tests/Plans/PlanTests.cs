@@ -181,6 +181,19 @@ namespace ZalvaNex.Tests.Plans
         }
 
         [Fact]
+        public void MappedHistoryPlanShowsUnmappedValuesAsNumbers()
+        {
+            List<LotteryData> d = Draws();
+            AppFixture.Instance.NewNormManager();
+            LotteryDataNorm.Maps["一"] = new Dictionary<float, string> { { 1, "一" } };
+            var norm = new LotteryDataNorm("个位一") { Expression = "个位", MinValue = 0, MaxValue = 9, MapName = "一", FN = new List<float>() };
+            var yl = new Extend_YLHZDSPlan(norm);
+            yl.LoadXml(new System.Xml.Linq.XElement("Plan", new System.Xml.Linq.XAttribute("NumberIndexs", "4")));
+            // 个位 from term 5 back gives 2, 3, 1; only 1 has a map entry.
+            Assert.Equal("2 3 一", yl.GetDMSM(d[4], new PlanParameter(yl.MaxDMSMCount) { DMSMCount = 3 }).PresentString);
+        }
+
+        [Fact]
         public void PlanParameterResetCloneAndXmlRules()
         {
             var p = new PlanParameter(12) { Name = "公式1", DMSMCount = 4, PlanCycle = 2, LatestStartTerm = 5 };
