@@ -113,7 +113,7 @@ namespace ZalvaNex.CP.App
                 foreach (var temp in resultList)
                 {
                     // The Map is keyed by float, so the int is converted before the lookup. A
-                    // missed lookup sets str to the default string before PadLeft runs.
+                    // missed lookup pads the key's own text instead.
                     float key = (float)temp;
                     string str = key.ToString();
                     if (map.TryGetValue(key, out str))
@@ -122,7 +122,7 @@ namespace ZalvaNex.CP.App
                     }
                     else
                     {
-                        tempList.Add(str.PadLeft(numLen, '0'));
+                        tempList.Add(key.ToString().PadLeft(numLen, '0'));
                     }
                 }
                 reval.PresentString = tempList.ToSplitString(" ");
