@@ -84,6 +84,7 @@ namespace ZalvaNex.CP.App {
             set {
                 if (this._curParameterCopy == value) { return; }
                 this._curParameterCopy = value;
+                this.RaisePropertyChanged("CurParameterCopy");
                 this.RaisePropertyChanged("CurrentParameter");
             }
         }
