@@ -114,8 +114,8 @@ namespace ZalvaNex.CP.App
                 if (_curParameterCopy == value)
                     return;
                 _curParameterCopy = value;
-                // The event name differs from the property name, so listeners must watch
-                // "CurrentParameter".
+                // Listeners may watch either "CurParameterCopy" or "CurrentParameter".
+                RaisePropertyChanged("CurParameterCopy");
                 RaisePropertyChanged("CurrentParameter");
             }
         }
