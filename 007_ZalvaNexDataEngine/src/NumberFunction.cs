@@ -374,8 +374,8 @@ namespace ZalvaNex.DataEngine
             {
                 i++;
                 sigleCount++;
-                if (c == '(') parentheseCount++;
-                else if (c == ')') parentheseCount--;
+                if (c == '(' || c == '[') parentheseCount++;
+                else if (c == ')' || c == ']') parentheseCount--;
                 else if (c == ',')
                 {
                     if (parentheseCount == 0)

@@ -62,6 +62,7 @@ namespace ZalvaNex.Tests.DataEngine
                 ("b[-1,-2]", new[] { N, N, 1 }),
                 ("b[1,0]", new[] { N, N, N }),
                 ("相减(相乘(b, 2), a[-1])", new[] { N, 7, 9 }),
+                ("相减(a[1,0], a)", new[] { 1f, 1, 1 }),
             };
             foreach (var c in cases)
             {
