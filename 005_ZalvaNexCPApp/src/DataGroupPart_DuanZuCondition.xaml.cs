@@ -277,8 +277,8 @@ namespace ZalvaNex.CP.App
         /// </summary>
         public XElement ToXml()
         {
-            // XAttribute rejects a null value. NumberGroup set to null or a title-less checkbox
-            // makes this throw.
+            // XAttribute rejects a null value. A null NumberGroup is omitted; a title-less
+            // checkbox makes this throw.
             return new XElement(DUANZUSETTING,
                 //位置
                 new XAttribute("Position", Position),
@@ -287,7 +287,7 @@ namespace ZalvaNex.CP.App
                 //命中个数
                 new XAttribute("HitCount", HitCount),
                 //序列名
-                new XAttribute("NumberGroup", NumberGroup),
+                NumberGroup != null ? new XAttribute("NumberGroup", NumberGroup) : null,
                 //条件标题
                 new XAttribute("ConditionTitle", ConditionTitle),
                 //是否启用
