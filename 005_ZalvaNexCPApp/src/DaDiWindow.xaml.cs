@@ -154,10 +154,10 @@ namespace ZalvaNex.CP.App {
         /// <param name="dataItem">需要查询的数据项</param>
         /// <returns>是否包含的检查结果</returns>
         private bool DataContains(List<List<byte>> dataSource, List<byte> dataItem) {
-            // Compares element by element over the length of each source item, so dataItem must be
-            // at least as long as every item; a shorter dataItem throws, and a longer one matches
-            // on its prefix. The search is linear, so each set operation costs about |A|×|B|.
+            // Skips source items of another length and compares the rest element by element. The
+            // search is linear, so each set operation costs about |A|×|B|.
             foreach (var item in dataSource) {
+                if (item.Count != dataItem.Count) continue;
                 bool isEquals = true;
                 for (int index = 0; index < item.Count; index++) {
                     if (item[index] != dataItem[index]) {
