@@ -153,11 +153,10 @@ namespace ZalvaNex.CP.App
 
                 var valueStrArr_temp = Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-                var valueStrList_sectionStyle = valueStrArr_temp.Where(x => x.Contains("-")).ToList(); //区间方式集合
+                var valueStrList_sectionStyle = valueStrArr_temp.Where(x => x.IndexOf('-', 1) > 0).ToList(); //区间方式集合
                 // Convert.ToSingle throws on non-numeric text, and the catch below reports that as
-                // a format error. A leading minus sign is counted as a range, not as a negative
-                // value.
-                var valueList_enumStyle = valueStrArr_temp.Where(x => !x.Contains("-")).Select(x => Convert.ToSingle(x)).ToList();  //枚举方式集合      
+                // a format error. A leading minus sign is a negative value, not a range.
+                var valueList_enumStyle = valueStrArr_temp.Where(x => x.IndexOf('-', 1) < 0).Select(x => Convert.ToSingle(x)).ToList();  //枚举方式集合      
 
                 // The "或(" wrapper is only added when there are at least two alternatives. This
                 // means two or more ranges, or one range plus enumerated values. A lone range or a
@@ -171,11 +170,11 @@ namespace ZalvaNex.CP.App
 
                 foreach (var str in valueStrList_sectionStyle) //区间拼接
                 {
-                    var valueArr = str.Split(new[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+                    var valueArr = new[] { str.Substring(0, str.IndexOf('-', 1)), str.Substring(str.IndexOf('-', 1) + 1) };
 
-                    // Only the first two numbers of a range are used, so "3-5-7" reads as 3 to 5.
-                    // A single number with a dash, such as "3-", has no second element, which
-                    // lands in the catch and sets the format error.
+                    // A range splits at the first minus after its leading character, so "-3--1"
+                    // reads as -3 to -1. A piece that is not a number, such as the empty end of
+                    // "3-", lands in the catch and sets the format error.
                     var valueList = valueArr.Select(x => Convert.ToSingle(x)).ToList();
 
                     temp.Append("并(");

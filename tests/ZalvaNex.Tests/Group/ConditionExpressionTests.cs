@@ -22,6 +22,8 @@ namespace ZalvaNex.Tests.Group
             Assert.Equal("不(在(" + e + ",2,7))", condition.Expression);
             condition.Value = "3-4";
             Assert.Equal("不(并(大等于(" + e + ",3),小等于(" + e + ",4)))", condition.Expression);
+            condition.Value = "-2,-3--1";
+            Assert.Equal("不(或(并(大等于(" + e + ",-3),小等于(" + e + ",-1)),在(" + e + ",-2)))", condition.Expression);
 
             // Evaluated over 后三 rows with sums 0..6, the exclusion keeps all but 3 and 4.
             condition.ExpressionType = ConditionType.Include;
