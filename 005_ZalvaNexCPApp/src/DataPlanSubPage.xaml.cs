@@ -271,8 +271,8 @@ namespace ZalvaNex.CP.App
                     else
                     {
                         // When the loop stops, index points one before the first miss of the pair,
-                        // so index + 2 lands on its second miss.
-                        tempList = this._DMSMResultList.Skip(index + 2).ToList();
+                        // so index + 3 lands on the first hit after it.
+                        tempList = this._DMSMResultList.Skip(index + 3).ToList();
                     }
                 }
                 else
@@ -321,7 +321,7 @@ namespace ZalvaNex.CP.App
                     }
                     else
                     {
-                        tempList = tempList2.Skip(index + 2).ToList();
+                        tempList = tempList2.Skip(index + 3).ToList();
                     }
                 }
                 else
@@ -1821,7 +1821,7 @@ namespace ZalvaNex.CP.App
             // data.PrevData and row 0 has no predecessor to forecast from.
             if (lotteryDataSourceCount < planDataCount)
             {
-                if (lotteryDataSourceCount > 0)
+                if (lotteryDataSourceCount > 1)
                 {
                     startData = lotteryDataSource[1];
                 }
