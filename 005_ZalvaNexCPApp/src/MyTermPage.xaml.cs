@@ -280,8 +280,18 @@ namespace ZalvaNex.CP.App
 			CoreApp.Current.RaiseBeginBusy(this, 0, "请稍候...", null);
 
 			// The request runs on a thread-pool thread. The busy indicator raised above is ended
-			// only from the dispatcher callbacks inside UpdateTermInfo.
-			System.Threading.Tasks.Task.Run(() => action(key, value));
+			// from the dispatcher callbacks inside UpdateTermInfo, or by ShowAsyncError when the
+			// request fails.
+			System.Threading.Tasks.Task.Run(() => action(key, value)).ContinueWith(ShowAsyncError, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
+		}
+
+		private void ShowAsyncError(System.Threading.Tasks.Task task)
+		{
+			this.Dispatcher.BeginInvoke(new Action(() =>
+			{
+				CoreApp.Current.RaiseEndBusy(this, 0, null, null);
+				RGBMessageBox.Show(task.Exception.InnerException.Message, "信息提示", Window.GetWindow(this), RGBMesType.Error);
+			}));
 		}
 
 		private void UpdateTermInfo(string key, string value)
@@ -410,7 +420,7 @@ namespace ZalvaNex.CP.App
 				// Name and dates are passed as null, and LoadTermUsers then omits those
 				// attributes.
 				int pageIndex = this.PageController_Result.CurrentPage;
-				System.Threading.Tasks.Task.Run(() => action(pageIndex, null, null, null));
+				System.Threading.Tasks.Task.Run(() => action(pageIndex, null, null, null)).ContinueWith(ShowAsyncError, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
 				return;
 			}
 			DateTime? startDate = this.DateTimeEditor_StartDate.SelectedDataTime;
@@ -433,7 +443,7 @@ namespace ZalvaNex.CP.App
 
 			int page = this.PageController_Result.CurrentPage;
 			string userName = this.TextEditor_UserName.Text.Trim();
-			System.Threading.Tasks.Task.Run(() => action(page, userName, startDate, endDate));
+			System.Threading.Tasks.Task.Run(() => action(page, userName, startDate, endDate)).ContinueWith(ShowAsyncError, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
 		}
 
 		private void LoadTermUsers(int pageIndex, string userName, DateTime? startDate, DateTime? endDate)
@@ -645,7 +655,7 @@ namespace ZalvaNex.CP.App
 
 			Action<List<string>> action = new Action<List<string>>(this.DeleteTermUsers);
             CoreApp.Current.RaiseBeginBusy(this, 0, "请稍候...", null);
-			System.Threading.Tasks.Task.Run(() => action(ids));
+			System.Threading.Tasks.Task.Run(() => action(ids)).ContinueWith(ShowAsyncError, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
 		}
 
 		private void DeleteTermUsers(List<string> ids)

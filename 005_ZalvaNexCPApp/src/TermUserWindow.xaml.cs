@@ -185,9 +185,9 @@ namespace ZalvaNex.CP.App
             Action<string, DateTime?, string, string> action = NewTermUser;
             ProgressIndicatorMain.IsIndicating = true;
             // The request runs on a thread-pool thread so the window stays responsive. An
-            // exception there, such as a network or parse failure, is never observed, so the
-            // indicator keeps spinning.
-            System.Threading.Tasks.Task.Run(() => action(userName, expiration, servicePermission, remarks));
+            // exception there, such as a network or parse failure, stops the indicator and is
+            // shown by ShowAsyncError.
+            System.Threading.Tasks.Task.Run(() => action(userName, expiration, servicePermission, remarks)).ContinueWith(ShowAsyncError, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
@@ -317,7 +317,7 @@ namespace ZalvaNex.CP.App
             ProgressIndicatorMain.IsIndicating = true;
             // The record is addressed by _sinfo.ID, and the read-only user name is not sent.
             string id = _sinfo.ID;
-            System.Threading.Tasks.Task.Run(() => action(id, expiration, servicePermission, remarks));
+            System.Threading.Tasks.Task.Run(() => action(id, expiration, servicePermission, remarks)).ContinueWith(ShowAsyncError, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private void EditTermUser(string id, DateTime? expiration, string servicePermission, string remarks)
@@ -417,7 +417,16 @@ namespace ZalvaNex.CP.App
             }
             Action<List<string>, string> action = EditTermUserPermission;
             ProgressIndicatorMain.IsIndicating = true;
-            System.Threading.Tasks.Task.Run(() => action(ids, servicePermission));
+            System.Threading.Tasks.Task.Run(() => action(ids, servicePermission)).ContinueWith(ShowAsyncError, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
+        }
+
+        private void ShowAsyncError(System.Threading.Tasks.Task task)
+        {
+            this.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                this.ProgressIndicatorMain.IsIndicating = false;
+                RGBMessageBox.Show(task.Exception.InnerException.Message, "信息提示", Window.GetWindow(this), RGBMesType.Error);
+            }));
         }
 
         private void EditTermUserPermission(List<string> ids, string servicePermission)
