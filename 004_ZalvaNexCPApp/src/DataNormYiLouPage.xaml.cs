@@ -701,6 +701,8 @@ namespace ZalvaNex.CP.App
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 InitChartComponent();
+                ShowLatestLotteryNumber();
+                UpdateSourceData();
                 LoadNormConfig();
             }));
         }

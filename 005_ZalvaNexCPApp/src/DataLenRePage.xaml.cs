@@ -604,6 +604,8 @@ namespace ZalvaNex.CP.App
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 InitChartComponent();
+                ShowLatestLotteryNumber();
+                UpdateSourceData();
                 //显示号码列表
 
                 var numberinfos = CoreApp.Current.CurrentLotteryInfo.NumberInfos.ToList();

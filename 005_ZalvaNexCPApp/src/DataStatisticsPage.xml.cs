@@ -910,6 +910,8 @@ namespace ZalvaNex.CP.App
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 InitChartComponent();
+                ShowLatestLotteryNumber();
+                UpdateSourceData();
                 LoadNormConfig();
             }));
         }

@@ -817,6 +817,8 @@ namespace ZalvaNex.CP.App
             this.Dispatcher.BeginInvoke((Action)(() =>
             {
                 InitChartComponent();
+                ShowLatestLotteryNumber();
+                UpdateSourceData();
                 LoadNormConfig();
             }));
         }

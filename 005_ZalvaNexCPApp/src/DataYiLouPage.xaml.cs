@@ -674,6 +674,8 @@ namespace ZalvaNex.CP.App
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 InitChartComponent();
+                ShowLatestLotteryNumber();
+                UpdateSourceData();
 
                 List<LotteryNumberInfo> normData = CoreApp.Current.CurrentLotteryInfo.NumberInfos.ToList();
                 NormListPresenter.ItemsSource = normData;

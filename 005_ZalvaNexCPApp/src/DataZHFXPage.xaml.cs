@@ -1250,6 +1250,9 @@ namespace ZalvaNex.CP.App
             if (this._isLoaded)
                 return;
             this._isLoaded = true;
+            this.ShowLatestLotteryNumber();
+            this.UpdateSourceData();
+            this.LoadData();
         }
         private void Page_Unloaded(object sender, RoutedEventArgs e)
         {

@@ -97,6 +97,7 @@ namespace ZalvaNex.CP.App
                 return;
             }
             _isLoaded = true;
+            this.ShowLatestLotteryNumber();
 
             //以下为计划数据生成代码
             this.Grid_PlanData.Visibility = Visibility.Visible;
