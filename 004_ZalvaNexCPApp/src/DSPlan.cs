@@ -83,6 +83,7 @@ namespace ZalvaNex.CP.App
                     return;
                 }
                 this._curParameterCopy = value;
+                base.RaisePropertyChanged("CurParameterCopy");
                 base.RaisePropertyChanged("CurrentParameter");
             }
         }

@@ -72,6 +72,7 @@ namespace ZalvaNex.CP.App
                     return;
                 }
                 _curParameterCopy = value;
+                RaisePropertyChanged("CurParameterCopy");
                 RaisePropertyChanged("CurrentParameter");
             }
         }

@@ -73,6 +73,7 @@ namespace ZalvaNex.CP.App
                 if (_curParameterCopy == value) return;
 
                 _curParameterCopy = value;
+                RaisePropertyChanged("CurParameterCopy");
                 RaisePropertyChanged("CurrentParameter");
             }
         }

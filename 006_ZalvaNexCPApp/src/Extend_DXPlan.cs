@@ -113,6 +113,7 @@ namespace ZalvaNex.CP.App
                     return;
                 }
                 _curParameterCopy = value;
+                this.RaisePropertyChanged("CurParameterCopy");
                 this.RaisePropertyChanged("CurrentParameter");
             }
         }

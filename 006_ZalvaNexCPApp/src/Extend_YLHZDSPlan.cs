@@ -136,6 +136,7 @@ namespace ZalvaNex.CP.App {
                     return;
                 }
                 this._curParameterCopy = value;
+                this.RaisePropertyChanged("CurParameterCopy");
                 this.RaisePropertyChanged("CurrentParameter");
             }
         }

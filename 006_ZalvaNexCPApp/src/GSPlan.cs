@@ -114,8 +114,8 @@ namespace ZalvaNex.CP.App {
             set {
                 if (this._curParameterCopy == value) { return; }
                 this._curParameterCopy = value;
-                // The change notification uses the name "CurrentParameter", not this property's
-                // own name, so bindings must listen for that name.
+                // Listeners may watch either "CurParameterCopy" or "CurrentParameter".
+                this.RaisePropertyChanged("CurParameterCopy");
                 this.RaisePropertyChanged("CurrentParameter");
             }
         }
