@@ -269,8 +269,9 @@ namespace ZalvaNex.CP.App
                     for (int i = 0; i < itemValues.Count; i++)
                     {
                         string str = itemValues[i][c].ToString();
-                        if (dics != null)
-                            dics.TryGetValue(itemValues[i][c], out str);
+                        string mapStr;
+                        if (dics != null && dics.TryGetValue(itemValues[i][c], out mapStr))
+                            str = mapStr;
                         strDSMs[i] += str;
                         obj.ValueList.Add(str);
                     }
@@ -289,8 +290,9 @@ namespace ZalvaNex.CP.App
                     for (int i = 0; i < itemValues.Count; i++)
                     {
                         string str = itemValues[i][c].ToString(numberFromatStr);
-                        if (dics != null)
-                            dics.TryGetValue(itemValues[i][c], out str);
+                        string mapStr;
+                        if (dics != null && dics.TryGetValue(itemValues[i][c], out mapStr))
+                            str = mapStr;
                         strDSMs[i] += str;
                         obj.ValueList.Add(str);
                     }

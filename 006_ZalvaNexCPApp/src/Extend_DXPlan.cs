@@ -392,11 +392,10 @@ namespace ZalvaNex.CP.App
                     for (int j = 0; j < resultList.Count; j++)
                     {
                         var temp = resultList[j][i].ToString();
-                        if (fsMap != null)
+                        string mapped;
+                        if (fsMap != null && fsMap.TryGetValue(resultList[j][i], out mapped))
                         {
-                            // When the norm has a Map, TryGetValue overwrites temp, and a key that
-                            // is missing leaves temp as the default string rather than the number.
-                            fsMap.TryGetValue(resultList[j][i], out temp);
+                            temp = mapped;
                         }
                         tempGroup[j] += temp;
                         // ValueList is filled column by column, so it holds every tuple's first
@@ -419,9 +418,10 @@ namespace ZalvaNex.CP.App
                     for (int j = 0; j < resultList.Count; j++)
                     {
                         var temp = resultList[j][i].ToString(formatStr);
-                        if (fsMap != null)
+                        string mapped;
+                        if (fsMap != null && fsMap.TryGetValue(resultList[j][i], out mapped))
                         {
-                            fsMap.TryGetValue(resultList[j][i], out temp);
+                            temp = mapped;
                         }
                         tempGroup[j] += temp;
                         tempDMSM.ValueList.Add(temp);
