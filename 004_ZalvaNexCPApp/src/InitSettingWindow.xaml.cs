@@ -94,26 +94,39 @@ namespace ZalvaNex.CP.App
             //上载方案
             string retString = "";
             byte[] reqBytes = CoreApp.Current.ServiceEncoding.GetBytes(_updatePostData);
-            HttpWebRequest req = WebRequest.Create(_updateUrl) as HttpWebRequest;
-            req.Method = "post";
-            // The request is sent as HTTP/1.0 with a form-encoded body whose length is set before
-            // the stream is opened.
-            req.ProtocolVersion = HttpVersion.Version10;
-            req.ContentType = "application/x-www-form-urlencoded";
-            req.ContentLength = reqBytes.Length;
-
-            using (Stream stream = req.GetRequestStream())
+            XElement uploadRetXml;
+            try
             {
-                stream.Write(reqBytes, 0, reqBytes.Length);
-            }
+                HttpWebRequest req = WebRequest.Create(_updateUrl) as HttpWebRequest;
+                req.Method = "post";
+                // The request is sent as HTTP/1.0 with a form-encoded body whose length is set before
+                // the stream is opened.
+                req.ProtocolVersion = HttpVersion.Version10;
+                req.ContentType = "application/x-www-form-urlencoded";
+                req.ContentLength = reqBytes.Length;
 
-            using (var res = req.GetResponse())
-            using (StreamReader sr = new StreamReader(res.GetResponseStream(), CoreApp.Current.ServiceEncoding))
+                using (Stream stream = req.GetRequestStream())
+                {
+                    stream.Write(reqBytes, 0, reqBytes.Length);
+                }
+
+                using (var res = req.GetResponse())
+                using (StreamReader sr = new StreamReader(res.GetResponseStream(), CoreApp.Current.ServiceEncoding))
+                {
+                    retString = sr.ReadToEnd();
+                }
+
+                uploadRetXml = XElement.Parse(retString);
+            }
+            catch (Exception ex)
             {
-                retString = sr.ReadToEnd();
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    ProgressIndicatorMain.IsIndicating = false;
+                    RGBMessageBox.Show(ex.Message, "错误提示", this, RGBMesType.Warn, RGBMesButtons.OK);
+                }));
+                return;
             }
-
-            var uploadRetXml = XElement.Parse(retString);
             // Any Result other than "1" is a refusal. The reply's Remark is shown and the window
             // stays open.
             if (uploadRetXml.Attribute("Result").Value != "1")
