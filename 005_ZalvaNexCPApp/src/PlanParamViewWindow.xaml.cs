@@ -215,6 +215,16 @@ namespace ZalvaNex.CP.App
                 // completion step runs only once those rows are in the list.
                 this.Dispatcher.BeginInvoke(sct);
             };
+            bkV.RunWorkerCompleted += (s, ex) =>
+            {
+                if (ex.Error == null) return;
+                if (thisComputeKey == this._computeKey)
+                {
+                    this._computeKey = null;
+                    this.UpdateUI();
+                }
+                RGBMessageBox.Show(ex.Error.Message, "信息提示", null);
+            };
 
             bkV.RunWorkerAsync();
         }

@@ -347,6 +347,15 @@ namespace ZalvaNex.CP.App
                     }));
                 }
             };
+            worker.RunWorkerCompleted += (s, ex) =>
+            {
+                if (ex.Error == null) return;
+                if (generation == _searchGeneration)
+                {
+                    StopSearch();
+                }
+                RGBMessageBox.Show(ex.Error.Message, "信息提示", null);
+            };
             worker.RunWorkerAsync();
         }
 
