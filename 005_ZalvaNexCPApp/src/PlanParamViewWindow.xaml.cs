@@ -114,9 +114,9 @@ namespace ZalvaNex.CP.App
             lock (this)
             {
                 this._dataSource = CoreApp<LotteryApp, LotteryClient, CoreAppExtendProperties>.CurApp.CurClient.DataManager.DataSource;
-                // With no draw data, the method returns before clearing, so the earlier rows stay
-                // and no worker is started.
-                if (this._dataSource.Count == 0)
+                // With no plan or no draw data, the method returns before clearing, so the earlier
+                // rows stay and no worker is started.
+                if (this._currentPlan == null || this._dataSource.Count == 0)
                 {
                     return;
                 }
@@ -191,6 +191,11 @@ namespace ZalvaNex.CP.App
                         // dispatcher thread and not on the worker.
                         this.Dispatcher.BeginInvoke(new System.Action(() =>
                         {
+                            if (thisComputeKey != this._computeKey)
+                            {
+                                return;
+                            }
+
                             PlanStateInfo pState = new PlanStateInfo()
                             {
                                 Parameter = pItem,
