@@ -189,9 +189,7 @@ namespace ZalvaNex.CP.App
                         }
                     }
 
-                    // The old list is cleared before the new one replaces it. Any caller still
-                    // holding the list returned by GroupNumbers will see it empty.
-                    _groupNumbers.Clear();
+                    // The new list replaces the old one, which callers still holding it keep.
                     _groupNumbers = newItemSource;
 
                     this.Dispatcher.BeginInvoke(new Action(() =>
@@ -271,7 +269,6 @@ namespace ZalvaNex.CP.App
                         newItemSource.AddRange(outputSource);
                     }
 
-                    _groupNumbers.Clear();
                     _groupNumbers = newItemSource;
 
                     this.Dispatcher.BeginInvoke(new Action(() =>
