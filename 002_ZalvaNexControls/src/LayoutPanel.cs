@@ -283,8 +283,8 @@ namespace ZalvaNex.Controls
                     element7.Measure(availableSize);
                     // Extent is offset plus size. For example, Top 40 and height 60 require a
                     // height of at least 100.
-                    size2.Height = Math.Max(size2.Height, ((double)GetTop(element7)) + element7.DesiredSize.Height);
-                    size2.Width = Math.Max(size2.Width, ((double)GetLeft(element7)) + element7.DesiredSize.Width);
+                    size2.Height = Math.Max(size2.Height, GetTop(element7) + element7.DesiredSize.Height);
+                    size2.Width = Math.Max(size2.Width, GetLeft(element7) + element7.DesiredSize.Width);
                 }
             }
             return new Size(Math.Max(desiredSize.Width, size2.Width), Math.Max(desiredSize.Height, size2.Height));
