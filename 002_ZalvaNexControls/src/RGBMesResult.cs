@@ -11,6 +11,8 @@ namespace ZalvaNex.Controls
         Yes,
         No,
         Retry,
+        Abort,
+        Ignore,
         OK = Ok,
         确定 = Ok,
         是 = Yes

@@ -95,6 +95,22 @@ namespace ZalvaNex.Controls
                     button3.Visibility = Visibility.Visible;
                     button1.Focus();
                     break;
+                case RGBMesButtons.RetryCancel:
+                    button1.Content = "重试";
+                    button1.Visibility = Visibility.Visible;
+                    button3.Content = "取消";
+                    button3.Visibility = Visibility.Visible;
+                    button1.Focus();
+                    break;
+                case RGBMesButtons.AbortRetryIgnore:
+                    button1.Content = "中止";
+                    button1.Visibility = Visibility.Visible;
+                    button2.Content = "重试";
+                    button2.Visibility = Visibility.Visible;
+                    button3.Content = "忽略";
+                    button3.Visibility = Visibility.Visible;
+                    button1.Focus();
+                    break;
                 default:
                     button2.Content = "确定";
                     button2.Visibility = Visibility.Visible;
@@ -153,6 +169,12 @@ namespace ZalvaNex.Controls
                 mesBoxResult = RGBMesResult.No;
             else if (btn.Content.ToString() == "取消")
                 mesBoxResult = RGBMesResult.Cancel;
+            else if (btn.Content.ToString() == "重试")
+                mesBoxResult = RGBMesResult.Retry;
+            else if (btn.Content.ToString() == "中止")
+                mesBoxResult = RGBMesResult.Abort;
+            else if (btn.Content.ToString() == "忽略")
+                mesBoxResult = RGBMesResult.Ignore;
             else
                 mesBoxResult = RGBMesResult.None;
             // Closing ends ShowDialog in Show, which then reads MesBoxResult; if the window is
