@@ -445,15 +445,23 @@ namespace ZalvaNex.CP.App
                 return;
             }
 
+            DataVariable[] variables = _variables;
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += (s, ex) =>
             {
                 lock (this)
                 {
+                    // A later BeginGroup built other variables before this run took the lock, so
+                    // this run is replaced and stops.
+                    if (variables != _variables)
+                    {
+                        return;
+                    }
                     _isRuning = true;
                     bool hasMore = false;
                     List<int> list = CoreClient.Current.LotteryManager.CurrentPlayType.NumberIndexs;
-                    _groupNumbers = new List<List<byte>>();
+                    // The shown list is replaced once the run ends, not filled under the reader.
+                    List<List<byte>> groupNumbers = new List<List<byte>>();
 
                     List<List<int>> dataMap = this.InitDataMap();
                     List<int> dataIndexUnit = this.InitDataIndexUnit();
@@ -490,13 +498,13 @@ namespace ZalvaNex.CP.App
                             // The cap is checked before adding. The list therefore stops at
                             // exactly MaxGroupDataCount entries, and hasMore means at least one
                             // further match was dropped.
-                            if (_groupNumbers.Count >= MaxGroupDataCount)
+                            if (groupNumbers.Count >= MaxGroupDataCount)
                             {
                                 function.ResetData();
                                 hasMore = true;
                                 break;
                             }
-                            _groupNumbers.Add(numberArray.ToList());
+                            groupNumbers.Add(numberArray.ToList());
                         }
                         function.ResetData();
                     }
@@ -505,6 +513,7 @@ namespace ZalvaNex.CP.App
                     // must go through BeginGroup, which builds a fresh set.
                     _variables = null;
                     _isRuning = false;
+                    _groupNumbers = groupNumbers;
 
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
