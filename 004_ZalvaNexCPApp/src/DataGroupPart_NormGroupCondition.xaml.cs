@@ -124,9 +124,12 @@ namespace ZalvaNex.CP.App
                     _inner.Append(_childExpression)
                         .Append(",");
                 }
-                // Drops the trailing comma; with no child conditions the builder is empty and this
-                // throws ArgumentOutOfRangeException, so the group needs at least one child.
-                _inner.Remove(_inner.Length - 1, 1);
+                // Drops the trailing comma; with no child conditions the builder stays empty and the
+                // result is an empty call such as 并().
+                if (_inner.Length > 0)
+                {
+                    _inner.Remove(_inner.Length - 1, 1);
+                }
                 StringBuilder _sb = new StringBuilder();
                 if (this.GroupLuoJi == 1)
                 {
