@@ -433,6 +433,9 @@ namespace ZalvaNex.CP.App
                 return;
             }
 
+            // 0 counts every draw supplied.
+            int dataDuring = this.DataDuring == 0 ? _terms.Count : this.DataDuring;
+
             // - 单个号码的遗漏序列
             List<int> _omitList = new List<int>();
             // One number: each history entry is a gap length, and each gap plus its hit takes gap
@@ -449,12 +452,12 @@ namespace ZalvaNex.CP.App
                 foreach (int _hod in _historyOmitData)
                 {
                     int _tmp_total_oct = _total_oct + _hod + 1;
-                    if (_tmp_total_oct < DataDuring)
+                    if (_tmp_total_oct < dataDuring)
                     {
                         _omitList.Add(_hod);
                         _total_oct = _tmp_total_oct;
                     }
-                    else if (_tmp_total_oct == DataDuring)
+                    else if (_tmp_total_oct == dataDuring)
                     {
                         _omitList.Add(_hod); _omitList.Add(0);
                         _total_oct = _tmp_total_oct;
@@ -462,8 +465,8 @@ namespace ZalvaNex.CP.App
                     }
                     else
                     {
-                        _omitList.Add(DataDuring - _total_oct);
-                        _total_oct = DataDuring;
+                        _omitList.Add(dataDuring - _total_oct);
+                        _total_oct = dataDuring;
                         break;
                     }
                 }
@@ -478,12 +481,12 @@ namespace ZalvaNex.CP.App
                 foreach (string _normName in this.NormListPresenter.SelectedItems)
                 {
                     List<int> _historyOmitData = _data[_normName];
-                    List<int> _omitArray = new List<int>(this.DataDuring);
+                    List<int> _omitArray = new List<int>(dataDuring);
                     int _total_oct = 0;
                     foreach (int _hod in _historyOmitData)
                     {
                         int _tmp_total_oct = _total_oct + _hod + 1;
-                        if (_tmp_total_oct < DataDuring)
+                        if (_tmp_total_oct < dataDuring)
                         {
                             for (int i = 0; i < _hod; i++)
                             {
@@ -492,7 +495,7 @@ namespace ZalvaNex.CP.App
                             _omitArray.Add(1);
                             _total_oct = _tmp_total_oct;
                         }
-                        else if (_tmp_total_oct == DataDuring)
+                        else if (_tmp_total_oct == dataDuring)
                         {
                             for (int i = 0; i < _hod; i++)
                             {
@@ -504,11 +507,11 @@ namespace ZalvaNex.CP.App
                         }
                         else
                         {
-                            for (int i = 0; i < DataDuring - _total_oct; i++)
+                            for (int i = 0; i < dataDuring - _total_oct; i++)
                             {
                                 _omitArray.Add(0);
                             }
-                            _total_oct = DataDuring;
+                            _total_oct = dataDuring;
                             break;
                         }
                     }
@@ -573,7 +576,7 @@ namespace ZalvaNex.CP.App
             // The period label is capped at the number of draws supplied. _terms[0] is the
             // starting term, and the end term is DataDuring − 1 positions later, or the last term
             // when fewer are available.
-            if (this.DataDuring > _terms.Count)
+            if (dataDuring > _terms.Count)
             {
                 run_DataDuring.Text = string.Concat("  统计从 ",
                     _terms[0],
@@ -586,7 +589,7 @@ namespace ZalvaNex.CP.App
                 run_DataDuring.Text = string.Concat("  统计从 ",
                     _terms[0],
                     " 期到 ",
-                    _terms[this.DataDuring - 1],
+                    _terms[dataDuring - 1],
                     " 期的遗漏数据");
             }
 
