@@ -631,7 +631,7 @@ namespace ZalvaNex.CP.App
                     //显示消息
 
                     List<MesData> _mesDatas = new List<MesData>();
-                    var mesElement = xe.Element("Mes");
+                    var mesElement = xe.Element("Mes") ?? new XElement("Mes");
                     foreach (var item in mesElement.Elements("Item"))
                     {
                         MesData mes = new MesData();
