@@ -358,21 +358,28 @@ namespace ZalvaNex.CP.App
 
                             // Runs only after every entry passed the check above, so an archive
                             // with an entry that resolves outside the user folder throws before
-                            // anything is deleted and the current settings stay intact.
-                            Directory.Delete(CoreClient.Current.UserLotteryFolderPath, true);
+                            // anything is touched. The archive is extracted beside the user folder,
+                            // which it then replaces, so a failed extraction (a full disk) or a
+                            // locked file leaves the current settings intact.
+                            string folder = CoreClient.Current.UserLotteryFolderPath.TrimEnd('\\', '/');
+                            if (Directory.Exists(folder + ".import")) Directory.Delete(folder + ".import", true);
+                            if (Directory.Exists(folder + ".old")) Directory.Delete(folder + ".old", true);
 
                             foreach (var item in _zipFile)
                             {
-                                item.Extract(CoreClient.Current.UserLotteryFolderPath);
+                                item.Extract(folder + ".import");
                             }
+                            Directory.Move(folder, folder + ".old");
+                            Directory.Move(folder + ".import", folder);
+                            Directory.Delete(folder + ".old", true);
                         }
                         RGBMessageBox.Show("用户配置文件导入成功，需要重新登陆软件。", "信息提示");
 
                         CoreApp.Current.Logoff();
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        RGBMessageBox.Show("错误的配置文件！", "信息提示");
+                        RGBMessageBox.Show(ex is InvalidDataException || ex is Ionic.Zip.ZipException ? "错误的配置文件！" : ex.Message, "信息提示");
                     }
                 }
             }

@@ -240,21 +240,27 @@ namespace ZalvaNex.CP.App
                             if (!IsInsideFolder(CoreClient.Current.UserLotteryFolderPath, ze.FileName))
                                 throw new InvalidDataException(ze.FileName);
                         }
-                        // Deleting the whole folder first means the imported archive replaces the
-                        // settings rather than merging into them. Files the archive lacks will not
-                        // survive.
-                        Directory.Delete(CoreClient.Current.UserLotteryFolderPath, true);
+                        // The archive is extracted into a folder beside the user folder, which then
+                        // replaces the old one, so the imported archive replaces the settings rather
+                        // than merging into them. Files the archive lacks will not survive. A failed
+                        // extraction (a full disk) or a locked file leaves the settings as they are.
+                        string folder = CoreClient.Current.UserLotteryFolderPath.TrimEnd('\\', '/');
+                        if (Directory.Exists(folder + ".import")) Directory.Delete(folder + ".import", true);
+                        if (Directory.Exists(folder + ".old")) Directory.Delete(folder + ".old", true);
                         foreach (ZipEntry ze in zip)
                         {
-                            ze.Extract(CoreClient.Current.UserLotteryFolderPath);
+                            ze.Extract(folder + ".import");
                         }
+                        Directory.Move(folder, folder + ".old");
+                        Directory.Move(folder + ".import", folder);
+                        Directory.Delete(folder + ".old", true);
                     }
                     RGBMessageBox.Show("用户配置文件导入成功，需要重新登陆软件。");
                     CoreApp.Current.Logoff();
                 }
-                catch
+                catch (Exception ex)
                 {
-                    RGBMessageBox.Show("错误的配置文件！");
+                    RGBMessageBox.Show(ex is InvalidDataException || ex is ZipException ? "错误的配置文件！" : ex.Message);
                 }
             }
         }

@@ -269,20 +269,27 @@ namespace ZalvaNex.CP.App
                             if (!IsEntryInsideFolder(CoreClient.Current.UserLotteryFolderPath, entry.FileName))
                                 throw new InvalidDataException();
                         }
-                        //  删除现有配置
-                        Directory.Delete(CoreClient.Current.UserLotteryFolderPath, true);
-                        // Extraction runs over the same entries that were validated above.
+                        // Extraction runs over the same entries that were validated above, into a
+                        // folder beside the user folder, so a failure (a full disk) leaves the
+                        // existing settings as they are.
+                        string folder = CoreClient.Current.UserLotteryFolderPath.TrimEnd('\\', '/');
+                        if (Directory.Exists(folder + ".import")) Directory.Delete(folder + ".import", true);
+                        if (Directory.Exists(folder + ".old")) Directory.Delete(folder + ".old", true);
                         foreach (var entry in zip)
                         {
-                            entry.Extract(CoreClient.Current.UserLotteryFolderPath);
+                            entry.Extract(folder + ".import");
                         }
+                        //  删除现有配置: a locked file stops the first move before anything changes.
+                        Directory.Move(folder, folder + ".old");
+                        Directory.Move(folder + ".import", folder);
+                        Directory.Delete(folder + ".old", true);
                     }
                     RGBMessageBox.Show("用户配置文件导入成功，需要重新登陆软件。", "信息提示");
                     CoreApp.Current.Logoff();
                 }
-                catch
+                catch (Exception ex)
                 {
-                    RGBMessageBox.Show("错误的配置文件！", "信息提示");
+                    RGBMessageBox.Show(ex is InvalidDataException || ex is ZipException ? "错误的配置文件！" : ex.Message, "信息提示");
                 }
             }
         }

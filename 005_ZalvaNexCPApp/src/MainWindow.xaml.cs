@@ -1019,23 +1019,30 @@ namespace ZalvaNex.CP.App
                                     throw new InvalidDataException();
                                 }
                             }
-                            // Deletion happens only after the whole archive has passed the path
+                            // Replacement happens only after the whole archive has passed the path
                             // check; the user folder is then rebuilt purely from the zip contents,
-                            // so settings not in the archive are lost.
-                            Directory.Delete(LotteryApp.CurApp.CurClient.UserFolderPath, true);
+                            // so settings not in the archive are lost. The archive is extracted
+                            // beside the user folder, which it then replaces, so a failed extraction
+                            // (a full disk) or a locked file leaves the current settings in place.
+                            string folder = LotteryApp.CurApp.CurClient.UserFolderPath.TrimEnd('\\', '/');
+                            if (Directory.Exists(folder + ".import")) Directory.Delete(folder + ".import", true);
+                            if (Directory.Exists(folder + ".old")) Directory.Delete(folder + ".old", true);
                             foreach (ZipEntry ze in zp)
                             {
-                                ze.Extract(LotteryApp.CurApp.CurClient.UserFolderPath);
+                                ze.Extract(folder + ".import");
                             }
+                            Directory.Move(folder, folder + ".old");
+                            Directory.Move(folder + ".import", folder);
+                            Directory.Delete(folder + ".old", true);
                         }
                         RGBMessageBox.Show("用户配置文件导入成功，需要重新登陆软件。", "信息提示");
                         // The user folder was replaced under the running client, so the session is
                         // ended and the new settings are read at the next login.
                         CoreApp.Current.Logoff();
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        RGBMessageBox.Show("错误的配置文件！", "信息提示");
+                        RGBMessageBox.Show(ex is InvalidDataException || ex is ZipException ? "错误的配置文件！" : ex.Message, "信息提示");
                     }
                 }
             }
